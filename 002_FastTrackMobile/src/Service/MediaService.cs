@@ -1,0 +1,17 @@
+using DSFormsApplicationSupport.Media;
+using Xamarin.Forms;
+
+namespace FastTrack_Mobile.Service
+{
+    public class MediaService
+    {
+        /// <summary>
+        /// Looked up from DependencyService on every access, with no caching here.
+        /// </summary>
+        public static IDSMediaService Service => DependencyService.Get<DSFormsApplicationSupport.Media.IDSMediaService>();
+
+        public MediaService()
+        {
+        }
+    }
+}
