@@ -19,7 +19,7 @@ namespace FastTrack_Mobile
         {
             Device.SetFlags(new[] { "MediaElement_Experimental" });
             
-            Config.License = "YOUR_WHEELPICKER_LICENSE_KEY";
+            Vapolia.WheelPickerCore.Config.License = "YOUR_WHEELPICKER_LICENSE_KEY";
 
             InitializeComponent();
 

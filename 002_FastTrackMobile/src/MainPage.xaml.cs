@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FastTrack_Mobile.Service;
-using CalneZa.Extensions;
 
 namespace FastTrack_Mobile
 {

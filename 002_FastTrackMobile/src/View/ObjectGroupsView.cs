@@ -1,4 +1,3 @@
-using CalneZa.Snippets;
 using CalneZa.View;
 using FastTrack_Mobile.Model;
 using FastTrack_Mobile.Service;
@@ -19,7 +18,7 @@ namespace FastTrack_Mobile.View
 
             // Only admins get the create option; a null CurrentUser yields a null Type, so no
             // option is added. The cast assumes Application.Current is App, otherwise this throws.
-            if ((Application.Current as App).CurrentUser?.Type == ApiResult.FTApiUserInfo.TYPE_ADMIN)
+            if ((Application.Current as App).CurrentUser?.Type == Model.ApiResult.FTApiUserInfo.TYPE_ADMIN)
             {
                 Options.Add(new DSOptionItem
                 {

@@ -1,11 +1,9 @@
 using System;
-using CalneZa.Service;
 using CalneZa.View;
 using FastTrack_Mobile.Model.ApiResult;
 using FastTrack_Mobile.Service;
 using FastTrack_Mobile.View.Base;
 using FastTrack_Mobile.ViewModel;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

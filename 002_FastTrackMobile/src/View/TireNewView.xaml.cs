@@ -1,12 +1,15 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalneZa.View;
-using FastTrack_Mobile.Web;
 using FastTrack_Mobile.Model;
 using FastTrack_Mobile.Service;
+using FastTrack_Mobile.ViewModel;
+using ZXing.Net.Mobile.Forms;
+using Xamarin.Essentials;
 
 namespace FastTrack_Mobile.View
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TireNewView : CalneZa.View.DSNavigationView
     {
         /// <summary>

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 using FastTrack_Mobile.ViewModel;
 using FastTrack_Mobile.View.Base;
 using FastTrack_Mobile.Model.ApiResult;
-using Xamarin.CommunityToolkit.Markup;
 using Xamarin.Forms;
 using FastTrack_Mobile.Service;
 

@@ -1,6 +1,5 @@
 using System;
 using CalneZa.View;
-using Xamarin.CommunityToolkit.Converters;
 using Xamarin.Forms;
 using FastTrack_Mobile.ViewModel;
 using FastTrack_Mobile.View.Base;

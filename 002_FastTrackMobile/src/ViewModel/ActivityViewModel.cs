@@ -7,8 +7,6 @@ using Xamarin.Forms;
 
 using CalneZa.Model;
 using CalneZa.View;
-using CalneZa.Service;
-using CalneZa.ViewModel;
 
 using FastTrack_Mobile.Model.ApiResult;
 using FastTrack_Mobile.Service;

@@ -6,11 +6,9 @@ using FastTrack_Mobile.Subviews;
 using FastTrack_Mobile.ViewModel.Base;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
-using Xamarin.Essentials;
 
 using CalneZa;
 using CalneZa.Model;
-using CalneZa.ViewModel;
 
 namespace FastTrack_Mobile.ViewModel
 {

@@ -7,7 +7,6 @@ using Acr.UserDialogs;
 
 using CalneZa;
 using CalneZa.Model;
-using CalneZa.ViewModel;
 
 using FastTrack_Mobile.Service;
 using FastTrack_Mobile.View;

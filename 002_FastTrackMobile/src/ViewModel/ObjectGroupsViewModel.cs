@@ -9,7 +9,6 @@ using FastTrack_Mobile.Model.ApiResult;
 using FastTrack_Mobile.Service;
 using FastTrack_Mobile.View;
 using FastTrack_Mobile.ViewModel.Base;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 
 namespace FastTrack_Mobile.ViewModel

@@ -144,41 +144,7 @@ namespace FastTrack_Mobile.ViewModel
                 var index = Array.IndexOf(options, result);
                 if (index == 0)
                 {
-                    var dialogResult = await ScanDialog.ShowAsync();
-                    if (dialogResult != null)
-                    {
-                        try
-                        {
-                            // A scanned code is first read as JSON with an "id" field; JSON
-                            // without it leaves scanResult null.
-                            var jsonResult = JObject.Parse(dialogResult);
-                            if (jsonResult.Value<string>("id") != null)
-                                scanResult = jsonResult.Value<string>("id");
-                        }
-                        catch (Exception)
-                        {
-                            // Text that fails JSON parsing is accepted as a plain ID when it has
-                            // only letters, digits, '_', '-' or '.'.
-                            if (dialogResult.All((c) => { return char.IsLetterOrDigit(c) || c == '_' || c == '-' || c == '.'; }))
-                            {
-                                scanResult = dialogResult;
-                            }
-                            else if (dialogResult.StartsWith("http") && dialogResult.Contains("worldId="))
-                            {
-                                int startIndex = dialogResult.IndexOf("worldId=") + 8;
-                                int endIndex = dialogResult.IndexOf("&", startIndex);
-                                // With no following '&' the value runs to the end of the string.
-                                if (endIndex < 0)
-                                    endIndex = dialogResult.Length;
-                                // An empty value after "worldId=" is ignored.
-                                if (endIndex > startIndex)
-                                {
-                                    var worldID = dialogResult.Substring(startIndex, endIndex - startIndex);
-                                    scanResult = worldID;
-                                }
-                            }
-                        }
-                    }
+                    scanResult = ScanDialog.ParseCode(await ScanDialog.ShowAsync());
                 }
                 else if (index == 1)
                 {

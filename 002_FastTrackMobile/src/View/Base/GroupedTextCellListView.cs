@@ -1,6 +1,4 @@
-using CalneZa.Control;
 using CalneZa.Model;
-using CalneZa.Style;
 using CalneZa.View;
 using FastTrack_Mobile.Config;
 using FastTrack_Mobile.Model;

@@ -10,6 +10,7 @@ using Xamarin.Forms.Xaml;
 using ZXing;
 using ZXing.Mobile;
 using ZXing.Net.Mobile.Forms;
+using Newtonsoft.Json.Linq;
 
 namespace FastTrack_Mobile.View.Base
 {
@@ -49,6 +50,50 @@ namespace FastTrack_Mobile.View.Base
 
             return await tcs.Task;
 		}
+
+        /// <summary>
+        /// The world id in a scanned code: the "id" of a JSON code, a plain id, or the worldId
+        /// parameter of a URL; null for anything else and for no code.
+        /// </summary>
+        public static string ParseCode(string dialogResult)
+        {
+            string scanResult = null;
+            if (dialogResult != null)
+            {
+                try
+                {
+                    // A scanned code is first read as JSON with an "id" field; JSON
+                    // without it leaves scanResult null.
+                    var jsonResult = JObject.Parse(dialogResult);
+                    if (jsonResult.Value<string>("id") != null)
+                        scanResult = jsonResult.Value<string>("id");
+                }
+                catch (Exception)
+                {
+                    // Text that fails JSON parsing is accepted as a plain ID when it has
+                    // only letters, digits, '_', '-' or '.'.
+                    if (dialogResult.All((c) => { return char.IsLetterOrDigit(c) || c == '_' || c == '-' || c == '.'; }))
+                    {
+                        scanResult = dialogResult;
+                    }
+                    else if (dialogResult.StartsWith("http") && dialogResult.Contains("worldId="))
+                    {
+                        int startIndex = dialogResult.IndexOf("worldId=") + 8;
+                        int endIndex = dialogResult.IndexOf("&", startIndex);
+                        // With no following '&' the value runs to the end of the string.
+                        if (endIndex < 0)
+                            endIndex = dialogResult.Length;
+                        // An empty value after "worldId=" is ignored.
+                        if (endIndex > startIndex)
+                        {
+                            var worldID = dialogResult.Substring(startIndex, endIndex - startIndex);
+                            scanResult = worldID;
+                        }
+                    }
+                }
+            }
+            return scanResult;
+        }
 
 		public ScanDialog ()
 		{
