@@ -67,11 +67,17 @@ namespace FastTrack_Mobile.Service
                 var response = await _client.SendAsync(request);
                 if (!response.IsSuccessStatusCode)
                 {
-                    LastError = new FTApiError
+                    var body = await response.Content.ReadAsStringAsync();
+                    FTApiError error = null;
+                    try
                     {
-                        StatusCode = (int)response.StatusCode,
-                        Message = await response.Content.ReadAsStringAsync()
-                    };
+                        error = JsonConvert.DeserializeObject<FTApiError>(body);
+                    }
+                    catch (JsonException)
+                    {
+                    }
+                    LastError = error ?? new FTApiError { Message = body };
+                    LastError.StatusCode = (int)response.StatusCode;
                     return null;
                 }
                 return response;

@@ -296,10 +296,12 @@ namespace FastTrack_Mobile.Service
                 // Waits two seconds before scanning the folders.
                 await System.Threading.Tasks.Task.Delay(2000);
              
-                // Returning here leaves IsSending true, so later calls return at once until the
-                // flag is cleared.
+                // Logged out meanwhile: the pass ends, and a later call may start a new one.
                 if (UserIdentifier == null)
+                {
+                    IsSending = false;
                     return;
+                }
 
                 var subpaths = Directory.GetDirectories(WorkingDirectoryPath);
                 int sentCounter = 0;

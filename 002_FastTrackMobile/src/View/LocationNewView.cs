@@ -1,0 +1,11 @@
+using System;
+using FastTrack_Mobile.Model.ApiResult;
+using FastTrack_Mobile.View.Base;
+
+namespace FastTrack_Mobile.View
+{
+    public class LocationNewView : CalneZa.View.DSNavigationView
+    {
+        public LocationNewView() => throw new NotImplementedException("issue 10: locations");
+    }
+}
