@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -38,6 +39,14 @@ namespace FormsPlatform
 
         public static int PendingCount => queue.Count;
 
+        private static int httpInFlight;
+        private static bool watchingHttp;
+
+        /// <summary>
+        /// The HTTP requests sent and not yet answered, counted from the runtime's HTTP events.
+        /// </summary>
+        public static int HttpRequestsInFlight => Volatile.Read(ref httpInFlight);
+
         public static void Init(string propertiesPath)
         {
             PropertiesPath = propertiesPath;
@@ -47,6 +56,31 @@ namespace FormsPlatform
             Device.Info = new PhoneDeviceInfo();
             DependencyService.Register<PropertiesFile>();
             DependencyService.Register<SystemResources>();
+            if (!watchingHttp)
+            {
+                watchingHttp = true;
+                DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+            }
+        }
+
+        private sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    listener.Subscribe(this);
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.Request")
+                    Interlocked.Increment(ref httpInFlight);
+                else if (e.Key == "System.Net.Http.Response")
+                    Interlocked.Decrement(ref httpInFlight);
+            }
+
+            public void OnError(Exception error) { }
+            public void OnCompleted() { }
         }
 
         public static void Post(Action action) => queue.Add(action);

@@ -45,7 +45,6 @@ namespace MobileHost
             StandInConsole.Out = Console.Out;
             DependencyService.Register<IDSMediaService, ConsoleMediaService>();
             PhonePlatform.UriOpened = uri => Console.WriteLine($"OPEN {uri}");
-            DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
 
             app = new App();
             app.SendStart();
@@ -163,7 +162,7 @@ namespace MobileHost
             {
                 PhonePlatform.RunPending();
                 var now = DateTime.UtcNow;
-                if (PhonePlatform.PendingCount == 0 && HttpWatch.InFlight == 0 && !UserDialogs.Instance.IsLoadingVisible && (extra?.Invoke() ?? true))
+                if (PhonePlatform.PendingCount == 0 && PhonePlatform.HttpRequestsInFlight == 0 && !UserDialogs.Instance.IsLoadingVisible && (extra?.Invoke() ?? true))
                 {
                     idleSince ??= now;
                     if (now - idleSince >= TimeSpan.FromMilliseconds(100))
@@ -177,30 +176,6 @@ namespace MobileHost
                 PhonePlatform.RunUntil(() => PhonePlatform.PendingCount > 0, TimeSpan.FromMilliseconds(10));
             }
         }
-    }
-
-    /// <summary>Counts the HTTP requests in flight, from the events of the runtime's HTTP handler.</summary>
-    internal sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
-    {
-        private static int inFlight;
-        public static int InFlight => Volatile.Read(ref inFlight);
-
-        public void OnNext(DiagnosticListener listener)
-        {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-                listener.Subscribe(this);
-        }
-
-        public void OnNext(KeyValuePair<string, object> e)
-        {
-            if (e.Key == "System.Net.Http.Request")
-                Interlocked.Increment(ref inFlight);
-            else if (e.Key == "System.Net.Http.Response")
-                Interlocked.Decrement(ref inFlight);
-        }
-
-        public void OnError(Exception error) { }
-        public void OnCompleted() { }
     }
 
     /// <summary>The phone's keyboard: hands out input lines and, when input is piped, prints each as "> line".</summary>

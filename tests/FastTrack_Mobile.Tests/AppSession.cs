@@ -59,15 +59,17 @@ namespace FastTrack_Mobile.Tests
         }
 
         /// <summary>
-        /// A new App on the same data folder, as after the phone restarted the app.
+        /// A new App on the same data folder, as after the phone sent the app to sleep and
+        /// started it again.
         /// </summary>
         public void Restart()
         {
+            App?.SendSleep();
             App = new App();
             Page = (DSNavigationPage)App.MainPage;
             App.SendStart();
             Page.SendAppearing();
-            Run(() => Top is LoginView || Top is MainMenuView);
+            Run(() => (Top is LoginView || Top is MainMenuView) && Idle);
         }
 
         public void Login(string user, string password)
@@ -83,7 +85,7 @@ namespace FastTrack_Mobile.Tests
 
         public T Model<T>() where T : class => Top.BindingContext as T;
 
-        public bool Idle => FormsPlatform.PhonePlatform.PendingCount == 0 && !Acr.UserDialogs.UserDialogs.Instance.IsLoadingVisible;
+        public bool Idle => FormsPlatform.PhonePlatform.PendingCount == 0 && FormsPlatform.PhonePlatform.HttpRequestsInFlight == 0 && !Acr.UserDialogs.UserDialogs.Instance.IsLoadingVisible;
 
         public void Run(Func<bool> condition) => Phone.Run(condition);
 
@@ -118,6 +120,8 @@ namespace FastTrack_Mobile.Tests
 
         public void Dispose()
         {
+            // Work still under way belongs to this session and its server.
+            Run(() => Idle && !GlobalRecordService.Instance.IsSending);
             System.Threading.Tasks.Task.Run(() => Server.StopAsync()).Wait();
         }
 
