@@ -1,11 +1,22 @@
-using System;
+using CalneZa.View;
 using FastTrack_Mobile.Model.ApiResult;
+using FastTrack_Mobile.Service;
 using FastTrack_Mobile.View.Base;
+using FastTrack_Mobile.ViewModel;
+using Xamarin.Forms;
 
 namespace FastTrack_Mobile.View
 {
+    /// <summary>
+    /// The objects of one object group.
+    /// </summary>
     public class ObjectGroupObjectsView : TextCellListView
     {
-        public ObjectGroupObjectsView(FTApiObjectGroup group) => throw new NotImplementedException("issue 8: Object types and object groups");
+        public ObjectGroupObjectsView(FTApiObjectGroup group)
+        {
+            Title = group.Name;
+            BindingContext = new ObjectGroupObjectsViewModel(group);
+            LeftAccessoryItem = new DSOptionItem { Image = ImageSource.FromFile("home"), Selected = NavigationService.Instance.Main };
+        }
     }
 }
