@@ -64,9 +64,9 @@ namespace FastTrack_Mobile.Service
             if (types == null)
                 return;
 
-            TireObjectType = await LoadType(types, TIRE_OBJECT_NAME);
-            CarObjectType = await LoadType(types, CAR_OBJECT_NAME);
-            TireStorageObjectType = await LoadType(types, TIRE_STORAGE_OBJECT_NAME);
+            TireObjectType = await LoadType(types, TIRE_OBJECT_NAME, TireObjectType);
+            CarObjectType = await LoadType(types, CAR_OBJECT_NAME, CarObjectType);
+            TireStorageObjectType = await LoadType(types, TIRE_STORAGE_OBJECT_NAME, TireStorageObjectType);
 
             if (TireObjectType != null && (App.Current as App)?.CurrentUser?.Type == FTApiUserInfo.TYPE_ADMIN
                 && await AddParamsToTireObjectTypeIfNecessary(TireObjectType))
@@ -75,10 +75,13 @@ namespace FastTrack_Mobile.Service
             }
         }
 
-        private static async Task<FTApiObjectType> LoadType(List<FTApiObjectTypeShort> types, string name)
+        /// <summary>
+        /// The named type, loaded; null when there is none, the known one when loading failed.
+        /// </summary>
+        private static async Task<FTApiObjectType> LoadType(List<FTApiObjectTypeShort> types, string name, FTApiObjectType known)
         {
             var type = types.FirstOrDefault(x => IsName(x.Name, name));
-            return type == null ? null : await FTApiService.Instance.ObjectTypeInfo(type.TypeId);
+            return type == null ? null : await FTApiService.Instance.ObjectTypeInfo(type.TypeId) ?? known;
         }
 
         /// <summary>
@@ -100,7 +103,5 @@ namespace FastTrack_Mobile.Service
             }
             return changed;
         }
-
-        public FTApiObjectTypeParameter TireParameter(string name) => TireObjectType?.Parameters?.FirstOrDefault(x => x.Name == name);
     }
 }
