@@ -76,6 +76,12 @@ namespace FastTrack_Mobile.Model
         public FTApiMediaAttachment.MediaType Type { get; set; }
         public string Comment { get; set; }
 
+        /// <summary>
+        /// What the record screen shows for it: the photo itself, or the video image.
+        /// </summary>
+        [JsonIgnore]
+        public string Preview => Type == FTApiMediaAttachment.MediaType.Image ? GetFullFilepath() : "video";
+
         public string GetFullFilepath()
         {
             return Path.Combine(FolderPath, FileName);
