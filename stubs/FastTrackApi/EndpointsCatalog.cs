@@ -17,7 +17,9 @@ internal static partial class Endpoints
 
         app.Map("POST", "/api/tasks", Need.Admin, r =>
         {
-            var task = CheckTaskName(r.S, new TaskDef { Name = Name(r.Get<string>("name"), "Aufgabe") });
+            // A new task is general until its type or group is set, so its name is checked there:
+            // the app refuses a general duplicate itself.
+            var task = new TaskDef { Name = Name(r.Get<string>("name"), "Aufgabe") };
             task.Id = r.S.Id("task");
             r.S.Tasks.Add(task.Id, task);
             return r.S.TaskView(task);
@@ -193,7 +195,7 @@ internal static partial class Endpoints
         });
     }
 
-    /// <summary>Task names are unique within their object type, their object group, or among the general tasks.</summary>
+    /// <summary>Task names are unique within their object type and within their object group.</summary>
     private static TaskDef CheckTaskName(State s, TaskDef task) =>
         s.Tasks.Values.Any(t => t.Id != task.Id && t.TypeId == task.TypeId && t.GroupId == task.GroupId && Same(t.Name, task.Name))
             ? throw Err(409, $"Aufgabe {task.Name} existiert hier bereits") : task;
