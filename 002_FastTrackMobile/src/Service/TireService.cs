@@ -45,9 +45,26 @@ namespace FastTrack_Mobile.Service
             (PARAMETER_SIZE, FTApiObjectTypeParameter.ParameterType.Text),
         };
 
+        /// <summary>
+        /// The tread depth parameters, one per wheel; the tire screen sets them through the wheel
+        /// picker.
+        /// </summary>
+        public static readonly string[] TreadParameters = { PARAMETER_TREAD_VL, PARAMETER_TREAD_VR, PARAMETER_TREAD_HL, PARAMETER_TREAD_HR };
+
         public FTApiObjectType TireObjectType { get; set; }
         public FTApiObjectType CarObjectType { get; set; }
         public FTApiObjectType TireStorageObjectType { get; set; }
+
+        /// <summary>
+        /// The tire type's parameter of this name; null when the type or the parameter is unknown.
+        /// </summary>
+        public FTApiObjectTypeParameter TireParameter(string name) => TireObjectType?.Parameters?.FirstOrDefault(x => x.Name == name);
+
+        /// <summary>
+        /// The object's first parent of the given type; null without one or without the type.
+        /// </summary>
+        public static FTApiWorldObjectParent ParentOfType(FTApiWorldObject worldObject, FTApiObjectTypeShort type) =>
+            type == null ? null : worldObject?.Parents?.FirstOrDefault(x => x.Type?.TypeId == type.TypeId);
 
         public static bool CheckTireObjectName(string name) => IsName(name, TIRE_OBJECT_NAME);
 

@@ -1,0 +1,255 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using FastTrack_Mobile.Model.ApiResult;
+using FastTrack_Mobile.Service;
+using FastTrack_Mobile.View;
+using FastTrack_Mobile.View.Base;
+using FastTrack_Mobile.ViewModel;
+using FastTrack_Mobile.ViewModel.WorldObjectSpecialViewModels;
+using Plugin.NFC;
+using Vapolia.WheelPickerForms;
+using Xamarin.Forms;
+using Xunit;
+using static FastTrack_Mobile.Tests.ObjectTypeTests;
+
+namespace FastTrack_Mobile.Tests
+{
+    public class TireTests
+    {
+        private static T Call<T>(AppSession s, Func<Task<T>> call)
+        {
+            var task = call();
+            s.Run(() => task.IsCompleted);
+            return task.Result;
+        }
+
+        private class World
+        {
+            public FTApiWorldObject Tire, Car, Storage;
+        }
+
+        /// <summary>
+        /// The tire, car and storage types (the tire type gets its parameters from TireService), a
+        /// group of each, and a tire, a car (world id CAR-1) and a storage (ST-1).
+        /// </summary>
+        private static World Setup(AppSession s)
+        {
+            var api = FTApiService.Instance;
+            FTApiWorldObject NewObject(string type, bool parent, string name, string worldId)
+            {
+                long typeId = Call(s, () => api.ObjectTypeNew(type, parent)).TypeId;
+                long groupId = Call(s, () => api.ObjectGroupNew($"{type} Halle", typeId)).GroupId;
+                return Call(s, () => api.ObjectNew(name, typeId, groupId, worldId, null, null, null, null));
+            }
+            var world = new World
+            {
+                Tire = NewObject(TireService.TIRE_OBJECT_NAME, false, "Satz 1", null),
+                Car = NewObject(TireService.CAR_OBJECT_NAME, true, "WOB 123", "CAR-1"),
+                Storage = NewObject(TireService.TIRE_STORAGE_OBJECT_NAME, true, "Lager Nord", "ST-1"),
+            };
+            Call(s, async () => { await TireService.Instance.RefreshAsync(); return true; });
+            return world;
+        }
+
+        /// <summary>Answers the action alert of a world id with a typed id or an NFC tag.</summary>
+        private static void ReadWorldId(AppSession s, ICommand command, string worldId, bool nfc = false)
+        {
+            if (!nfc)
+                s.Answer(worldId);
+            Exec(s, command);
+            s.Tap(nfc ? "NFC-Tag Scannen" : "Manuelle Eingabe");
+            if (nfc)
+                Assert.True(CrossNFC.Current.PresentTag(worldId));
+            Settle(s, command);
+        }
+
+        /// <summary>The tire's value of the parameter as the server has it.</summary>
+        private static string ServerValue(AppSession s, FTApiWorldObject tire, string parameter)
+        {
+            long id = TireService.Instance.TireParameter(parameter).ParameterId;
+            return Call(s, () => FTApiService.Instance.ObjectInfo(tire.InternalId)).ParameterValues.SingleOrDefault(x => x.ParameterId == id)?.Value;
+        }
+
+        [Fact]
+        public void TreadDepthIsSetThroughTheWheelPicker()
+        {
+            using var s = AppSession.Start();
+            var world = Setup(s);
+            var tire = new TireViewModel(world.Tire);
+            Assert.Equal("-", tire.TreadVl);
+
+            // Unlicensed, the picker shows its notice; the dialog answers its initial selection.
+            Exec(s, tire.TreadVlCommand);
+            var dialog = Assert.IsType<WheelPickerDialog>(s.Page.ModalView);
+            Assert.Contains(Phone.Descendants(dialog).OfType<Label>(), x => x.Text == WheelPicker.UnlicensedNotice);
+            s.Tap("Auswählen");
+            Settle(s, tire.TreadVlCommand);
+            Assert.Equal("0.0", tire.TreadVl);
+            Assert.Equal("0.0", ServerValue(s, world.Tire, TireService.PARAMETER_TREAD_VL));
+
+            // The picker starts at the current depth; a wheel turn (as a licensed picker reports
+            // it) changes the answer.
+            Call(s, () => FTApiService.Instance.ObjectSetParameterValue(world.Tire.InternalId, TireService.Instance.TireParameter(TireService.PARAMETER_TREAD_HR).ParameterId, "6.3"));
+            Call(s, () => FTApiService.Instance.ObjectRefresh(world.Tire));
+            Exec(s, tire.TreadHrCommand);
+            dialog = Assert.IsType<WheelPickerDialog>(s.Page.ModalView);
+            Assert.Equal(new[] { "6", "3" }, dialog.SelectedItems);
+            dialog.WheelItemSelectedCommand.Execute((0, 8, (System.Collections.Generic.IList<int>)new[] { 8, 3 }));
+            s.Tap("Auswählen");
+            Settle(s, tire.TreadHrCommand);
+            Assert.Equal("8.3", tire.TreadHr);
+
+            Exec(s, tire.TreadVlCommand);
+            s.Tap("Abbrechen");
+            Settle(s, tire.TreadVlCommand);
+            Assert.Equal("0.0", ServerValue(s, world.Tire, TireService.PARAMETER_TREAD_VL));
+        }
+
+        [Fact]
+        public void TireIsLinkedToCarAndStorageAndUnlinked()
+        {
+            using var s = AppSession.Start();
+            var world = Setup(s);
+            var tire = new TireViewModel(world.Tire);
+            Assert.True(tire.TireStorageEnabled);
+
+            ReadWorldId(s, tire.ChangeCarCommand, "CAR-1");
+            Assert.Equal("WOB 123", tire.ParentCarName);
+            // A car is no storage.
+            ReadWorldId(s, tire.ChangeStorageCommand, "CAR-1");
+            Assert.True(s.Printed("ALERT Falscher Objekttyp: WOB 123 ist kein Objekt vom Typ Reifenlager"));
+            Assert.Null(tire.ParentStorageName);
+            ReadWorldId(s, tire.ChangeStorageCommand, "ST-1", nfc: true);
+            Assert.Equal("Lager Nord", tire.ParentStorageName);
+
+            var car = new CarViewModel(Call(s, () => FTApiService.Instance.ObjectInfo(world.Car.InternalId)));
+            s.Run(() => !car.IsLoading && s.Idle);
+            var entry = Assert.Single(car.Tires);
+            Assert.Equal("Satz 1", entry.Name);
+            Assert.True(entry.InStorage);
+
+            Exec(s, tire.RemoveCarCommand);
+            s.Tap("entfernen");
+            Settle(s, tire.RemoveCarCommand);
+            Assert.Null(tire.ParentCarName);
+            Exec(s, tire.RemoveStorageCommand);
+            s.Tap("Abbrechen");
+            Settle(s, tire.RemoveStorageCommand);
+            Assert.Equal("Lager Nord", tire.ParentStorageName);
+            Exec(s, tire.RemoveStorageCommand);
+            s.Tap("auslagern");
+            Settle(s, tire.RemoveStorageCommand);
+            Assert.Null(tire.ParentStorageName);
+            Assert.Empty(Call(s, () => FTApiService.Instance.ObjectInfo(world.Tire.InternalId)).Parents);
+        }
+
+        [Fact]
+        public void NfcTagPerWheelIsReplacedAndATagOfAnotherObjectRefused()
+        {
+            using var s = AppSession.Start();
+            var world = Setup(s);
+            NavigationService.Instance.TireObjectNFC(world.Tire);
+            s.PumpALittle();
+            var nfc = s.Model<TireNFCViewModel>();
+            void Tag(ICommand command, string serial)
+            {
+                Exec(s, command);
+                Assert.True(CrossNFC.Current.PresentTag(serial));
+                Settle(s, command);
+            }
+
+            Tag(nfc.NfcVlCommand, "TAG-1");
+            Tag(nfc.NfcVlCommand, "TAG-2");
+            Assert.Equal("TAG-2", nfc.NfcVl);
+            var stored = Call(s, () => FTApiService.Instance.ObjectInfoByWorldId("TAG-2"));
+            Assert.Equal(TireService.PARAMETER_NFC_VL, stored.WorldIds.Single().Description);
+            Assert.Null(Call(s, () => FTApiService.Instance.ObjectInfoByWorldId("TAG-1")));
+
+            Tag(nfc.NfcHrCommand, "CAR-1");
+            Assert.True(s.Printed("ALERT : Dieser NFC-Tag ist bereits verknüpft mit WOB 123"));
+            Assert.Null(nfc.NfcHr);
+        }
+
+        [Fact]
+        public void DetailsSetListTextAndNumberValues()
+        {
+            using var s = AppSession.Start();
+            var world = Setup(s);
+            var api = FTApiService.Instance;
+            var type = TireService.Instance.TireObjectType;
+            var manufacturer = TireService.Instance.TireParameter(TireService.PARAMETER_MANUFACTURER);
+            var data = new FTApiDataCategory(null, new[] { "Michelin" });
+            data.SubCategories.Add(new FTApiDataCategory("Winter", new[] { "Nokian" }));
+            Call(s, () => api.ObjectTypeParameterUpdateData(type.TypeId, manufacturer.ParameterId, data));
+            Call(s, () => api.ObjectTypeParameterNew(type.TypeId, "Luftdruck", FTApiObjectTypeParameter.ParameterType.Number));
+
+            NavigationService.Instance.TireObjectDetails(world.Tire);
+            s.PumpALittle();
+            var details = s.Model<TireDetailsViewModel>();
+            ICommand Select(string name) => details.Parameters.Single(x => x.Name == name).SelectCommand;
+            string Shown(string name) => details.Parameters.Single(x => x.Name == name).Value;
+            // The tread depths belong to the tire screen.
+            Assert.Equal(new[] { "Hersteller", "Größe", "Luftdruck" }, details.Parameters.Select(x => x.Name));
+
+            var command = Select("Hersteller");
+            Exec(s, command);
+            var dialog = Assert.IsType<ObjectTypeParameterDataItemSelectDialog>(s.Page.ModalView);
+            dialog.ItemSelectedCommand.Execute(dialog.Items.Single(x => x.Title == "Winter"));
+            dialog.ItemSelectedCommand.Execute(dialog.Items.Single(x => x.Title == "Nokian"));
+            Settle(s, command);
+            Assert.Equal("Winter / Nokian", Shown("Hersteller"));
+            Assert.Equal("Winter / Nokian", ServerValue(s, world.Tire, TireService.PARAMETER_MANUFACTURER));
+
+            foreach (var (name, input) in new[] { ("Größe", "205/55 R16"), ("Luftdruck", "2,4"), ("Luftdruck", "viel") })
+            {
+                s.Answer(input);
+                Exec(s, Select(name));
+            }
+            Assert.Equal("205/55 R16", Shown("Größe"));
+            Assert.True(s.Printed("ALERT Luftdruck: viel ist keine Zahl"));
+            Assert.Equal("2.4", Shown("Luftdruck"));
+        }
+
+        [Fact]
+        public void NewTireIsCreatedFromTheMainMenuAndOpened()
+        {
+            using var s = AppSession.Start();
+            Setup(s);
+            var menu = s.Model<MainMenuViewModel>();
+            Call(s, async () => { await menu.ReloadDataAsync(); return true; });
+            Exec(s, menu.ItemSelectedCommand, menu.Items.Single(x => x.Title == "Neuer Reifensatz"));
+            var form = Assert.IsType<TireNewViewModel>(s.Model<TireNewViewModel>());
+
+            s.Answer("!cancel");
+            Exec(s, form.NameCommand);
+            Exec(s, form.GroupCommand);
+            s.Tap("Abbrechen");
+            Settle(s, form.GroupCommand);
+            Assert.False(form.CanCreate);
+            s.Answer("Sommer 2025");
+            Exec(s, form.NameCommand);
+            Exec(s, form.GroupCommand);
+            s.Tap("Reifensatz Halle");
+            Settle(s, form.GroupCommand);
+            Assert.True(form.CanCreate);
+
+            // The car's world id is taken: the server refuses and the form stays.
+            ReadWorldId(s, form.WorldIdCommand, "CAR-1");
+            Exec(s, form.CreateCommand);
+            Assert.True(s.Printed("ALERT Es ist ein Fehler aufgetreten: Der Eintrag existiert bereits oder wird noch verwendet"));
+            Assert.IsType<TireNewView>(s.Top);
+
+            ReadWorldId(s, form.WorldIdCommand, "QR-7");
+            Exec(s, form.CreateCommand);
+            Assert.IsType<WorldObjectView>(s.Top);
+            var created = Call(s, () => FTApiService.Instance.ObjectInfoByWorldId("QR-7"));
+            Assert.Equal("Sommer 2025", created.Name);
+            Assert.Equal(TireService.Instance.TireObjectType.TypeId, created.Type.TypeId);
+            s.App.GoBack();
+            s.PumpALittle();
+            Assert.IsType<MainMenuView>(s.Top);
+        }
+    }
+}
