@@ -24,6 +24,9 @@ namespace FastTrack_Mobile.View
             VM.PropertyChanged += Vm_PropertyChanged;
             BindingContext = VM;
 
+            Options.Add(new DSOptionItem() { Title = "Verknüpfungen", Command = VM.ChildrenCommand });
+            Options.Add(new DSOptionItem() { Title = "Datensätze", Command = VM.RecordListCommand });
+
             // The IDs entry is added once, only for administrators, and is never removed.
             if ((App.Current as App).CurrentUser?.Type == FTApiUserInfo.TYPE_ADMIN)
             {

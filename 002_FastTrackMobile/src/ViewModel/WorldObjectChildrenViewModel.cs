@@ -133,82 +133,56 @@ namespace FastTrack_Mobile.ViewModel
 
         private async Task NewChild()
         {
-            string scanResult = null;
+            string scanResult = await ScanDialog.AskWorldIdAsync();
 
-            var options = new string[] { "Code Scannen", "NFC-Tag Scannen", "Manuelle Eingabe" };
-            var result = await DSAlertView.ShowActionAlertAsync(null, "Abbrechen", null, options);
-
-            // Cancel or an unknown result leaves the method without any call.
-            if (options.Contains(result))
+            if (scanResult != null)
             {
-                var index = Array.IndexOf(options, result);
-                if (index == 0)
-                {
-                    scanResult = ScanDialog.ParseCode(await ScanDialog.ShowAsync());
-                }
-                else if (index == 1)
-                {
-                    var dialogResult = await NFCDialog.ShowAsync();
-                    if (dialogResult != null)
-                        scanResult = dialogResult;
-                }
-                else
-                {
-                    var dialogResult = await UserDialogs.Instance.PromptAsync(new PromptConfig { InputType = InputType.Name, OkText = "OK", CancelText = "Abbrechen", Title = "Wert eingeben" });
-                    // Cancelled or blank manual input is ignored.
-                    if (dialogResult.Ok && !string.IsNullOrWhiteSpace(dialogResult.Text))
-                        scanResult = dialogResult.Text;
-                }
+                await (Xamarin.Forms.Application.Current as App).ShowLoading();
 
-                if (scanResult != null)
+                var worldObject = await FTApiService.Instance.ObjectInfoByWorldId(scanResult);
+                // Links only when an object was found and it is not the current object itself.
+                if (worldObject != null && worldObject.InternalId != this.WorldObject.InternalId)
                 {
-                    await (Xamarin.Forms.Application.Current as App).ShowLoading();
-
-                    var worldObject = await FTApiService.Instance.ObjectInfoByWorldId(scanResult);
-                    // Links only when an object was found and it is not the current object itself.
-                    if (worldObject != null && worldObject.InternalId != this.WorldObject.InternalId)
-                    {
-                        var taskResult = await FTApiService.Instance.ObjectAddChild(this.WorldObject.InternalId, worldObject.InternalId, LocationService.Instance.CurrentLatitude, LocationService.Instance.CurrentLongitude);
-                        if (taskResult != true)
-                        { 
-                            // Shows the service's last error text when one is set, with the
-                            // generic message as title.
-                            if (FTApiService.Instance.LastError != null)
-                            {
-                                UserDialogs.Instance.Alert(FTApiService.Instance.LastError.GetGermanStatusDescription(), "Beim Abruf der Daten ist ein Fehler aufgetreten");
-                            }
-                            else
-                            {
-                                UserDialogs.Instance.Alert("Beim Abruf der Daten ist ein Fehler aufgetreten");
-                            }
-                        }
-                    }
-                    else
-                    {
+                    var taskResult = await FTApiService.Instance.ObjectAddChild(this.WorldObject.InternalId, worldObject.InternalId, LocationService.Instance.CurrentLatitude, LocationService.Instance.CurrentLongitude);
+                    if (taskResult != true)
+                    { 
+                        // Shows the service's last error text when one is set, with the
+                        // generic message as title.
                         if (FTApiService.Instance.LastError != null)
                         {
                             UserDialogs.Instance.Alert(FTApiService.Instance.LastError.GetGermanStatusDescription(), "Beim Abruf der Daten ist ein Fehler aufgetreten");
                         }
                         else
                         {
-                            // Reached when no service error is set; if the lookup returned null
-                            // this dereference is reached with worldObject null.
-                            if (worldObject.InternalId == this.WorldObject.InternalId)
-                            {
-                                UserDialogs.Instance.Alert("Objekte können nicht mit sich selbst verknüpft werden");
-                            }
-                            else
-                            {
-                                UserDialogs.Instance.Alert("Beim Abruf der Daten ist ein Fehler aufgetreten");
-                            }
+                            UserDialogs.Instance.Alert("Beim Abruf der Daten ist ein Fehler aufgetreten");
                         }
                     }
-
-                    await (Xamarin.Forms.Application.Current as App).HideLoading();
-
-                    // Reloads after every attempt so the child list matches the server.
-                    await ReloadData();
                 }
+                else
+                {
+                    if (FTApiService.Instance.LastError != null)
+                    {
+                        UserDialogs.Instance.Alert(FTApiService.Instance.LastError.GetGermanStatusDescription(), "Beim Abruf der Daten ist ein Fehler aufgetreten");
+                    }
+                    else
+                    {
+                        // Reached when no service error is set; if the lookup returned null
+                        // this dereference is reached with worldObject null.
+                        if (worldObject.InternalId == this.WorldObject.InternalId)
+                        {
+                            UserDialogs.Instance.Alert("Objekte können nicht mit sich selbst verknüpft werden");
+                        }
+                        else
+                        {
+                            UserDialogs.Instance.Alert("Beim Abruf der Daten ist ein Fehler aufgetreten");
+                        }
+                    }
+                }
+
+                await (Xamarin.Forms.Application.Current as App).HideLoading();
+
+                // Reloads after every attempt so the child list matches the server.
+                await ReloadData();
             }
         }
     }

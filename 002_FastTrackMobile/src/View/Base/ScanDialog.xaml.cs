@@ -95,6 +95,31 @@ namespace FastTrack_Mobile.View.Base
             return scanResult;
         }
 
+        /// <summary>
+        /// Asks how to read a world id (code scan, NFC tag or typed value) and reads it; null when
+        /// cancelled or nothing usable was read.
+        /// </summary>
+        public static async Task<string> AskWorldIdAsync()
+        {
+            var options = new string[] { "Code Scannen", "NFC-Tag Scannen", "Manuelle Eingabe" };
+            var result = await DSAlertView.ShowActionAlertAsync(null, "Abbrechen", null, options);
+
+            // Cancel or an unknown result reads nothing.
+            var index = Array.IndexOf(options, result);
+            if (index == 0)
+                return ParseCode(await ShowAsync());
+            if (index == 1)
+                return await NFCDialog.ShowAsync();
+            if (index == 2)
+            {
+                var dialogResult = await Acr.UserDialogs.UserDialogs.Instance.PromptAsync(new Acr.UserDialogs.PromptConfig { InputType = Acr.UserDialogs.InputType.Name, OkText = "OK", CancelText = "Abbrechen", Title = "Wert eingeben" });
+                // Cancelled or blank manual input is ignored.
+                if (dialogResult.Ok && !string.IsNullOrWhiteSpace(dialogResult.Text))
+                    return dialogResult.Text;
+            }
+            return null;
+        }
+
 		public ScanDialog ()
 		{
 			InitializeComponent ();
