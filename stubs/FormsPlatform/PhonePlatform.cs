@@ -163,7 +163,8 @@ namespace FormsPlatform
             return await response.Content.ReadAsStreamAsync(cancellationToken);
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage on this platform");
+        public IIsolatedStorageFile GetUserStoreForApplication() =>
+            new IsolatedStore(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(PhonePlatform.PropertiesPath)), "isolated"));
 
         public void OpenUriAction(Uri uri) => PhonePlatform.UriOpened?.Invoke(uri);
 
@@ -188,6 +189,32 @@ namespace FormsPlatform
                     timer.Dispose();
             }), null, interval, Timeout.InfiniteTimeSpan);
         }
+    }
+
+    /// <summary>
+    /// The app's private storage (UriImageSource caches downloaded images there): a folder beside
+    /// the properties file.
+    /// </summary>
+    internal class IsolatedStore : IIsolatedStorageFile
+    {
+        private readonly string root;
+
+        public IsolatedStore(string root) => this.root = root;
+
+        private string Full(string path) => Path.Combine(root, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     internal class TimerTicker : Ticker
