@@ -13,7 +13,7 @@ namespace FastTrack_Mobile.Tests
     public class ObjectGroupTests
     {
         /// <summary>Runs a server call on the app's main thread and waits for its answer.</summary>
-        private static T Call<T>(AppSession s, Func<Task<T>> call)
+        internal static T Call<T>(AppSession s, Func<Task<T>> call)
         {
             var task = call();
             s.Run(() => task.IsCompleted);

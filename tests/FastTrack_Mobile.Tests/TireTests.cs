@@ -1,6 +1,4 @@
-using System;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Windows.Input;
 using FastTrack_Mobile.Model.ApiResult;
 using FastTrack_Mobile.Service;
@@ -12,17 +10,19 @@ using Plugin.NFC;
 using Vapolia.WheelPickerForms;
 using Xamarin.Forms;
 using Xunit;
+using static FastTrack_Mobile.Tests.ObjectGroupTests;
 using static FastTrack_Mobile.Tests.ObjectTypeTests;
 
 namespace FastTrack_Mobile.Tests
 {
     public class TireTests
     {
-        private static T Call<T>(AppSession s, Func<Task<T>> call)
+        /// <summary>Runs the command and answers the dialog it opens with the button.</summary>
+        private static void Pick(AppSession s, ICommand command, string button)
         {
-            var task = call();
-            s.Run(() => task.IsCompleted);
-            return task.Result;
+            Exec(s, command);
+            s.Tap(button);
+            Settle(s, command);
         }
 
         private class World
@@ -101,9 +101,7 @@ namespace FastTrack_Mobile.Tests
             Settle(s, tire.TreadHrCommand);
             Assert.Equal("8.3", tire.TreadHr);
 
-            Exec(s, tire.TreadVlCommand);
-            s.Tap("Abbrechen");
-            Settle(s, tire.TreadVlCommand);
+            Pick(s, tire.TreadVlCommand, "Abbrechen");
             Assert.Equal("0.0", ServerValue(s, world.Tire, TireService.PARAMETER_TREAD_VL));
         }
 
@@ -130,17 +128,11 @@ namespace FastTrack_Mobile.Tests
             Assert.Equal("Satz 1", entry.Name);
             Assert.True(entry.InStorage);
 
-            Exec(s, tire.RemoveCarCommand);
-            s.Tap("entfernen");
-            Settle(s, tire.RemoveCarCommand);
+            Pick(s, tire.RemoveCarCommand, "entfernen");
             Assert.Null(tire.ParentCarName);
-            Exec(s, tire.RemoveStorageCommand);
-            s.Tap("Abbrechen");
-            Settle(s, tire.RemoveStorageCommand);
+            Pick(s, tire.RemoveStorageCommand, "Abbrechen");
             Assert.Equal("Lager Nord", tire.ParentStorageName);
-            Exec(s, tire.RemoveStorageCommand);
-            s.Tap("auslagern");
-            Settle(s, tire.RemoveStorageCommand);
+            Pick(s, tire.RemoveStorageCommand, "auslagern");
             Assert.Null(tire.ParentStorageName);
             Assert.Empty(Call(s, () => FTApiService.Instance.ObjectInfo(world.Tire.InternalId)).Parents);
         }
@@ -224,15 +216,11 @@ namespace FastTrack_Mobile.Tests
 
             s.Answer("!cancel");
             Exec(s, form.NameCommand);
-            Exec(s, form.GroupCommand);
-            s.Tap("Abbrechen");
-            Settle(s, form.GroupCommand);
+            Pick(s, form.GroupCommand, "Abbrechen");
             Assert.False(form.CanCreate);
             s.Answer("Sommer 2025");
             Exec(s, form.NameCommand);
-            Exec(s, form.GroupCommand);
-            s.Tap("Reifensatz Halle");
-            Settle(s, form.GroupCommand);
+            Pick(s, form.GroupCommand, "Reifensatz Halle");
             Assert.True(form.CanCreate);
 
             // The car's world id is taken: the server refuses and the form stays.
