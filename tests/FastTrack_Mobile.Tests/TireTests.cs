@@ -209,8 +209,10 @@ namespace FastTrack_Mobile.Tests
         {
             using var s = AppSession.Start();
             Setup(s);
+            // A resumed session learns the tire type after the menu is shown; the menu follows.
+            TireService.Instance.TireObjectType = null;
+            s.Restart();
             var menu = s.Model<MainMenuViewModel>();
-            Call(s, async () => { await menu.ReloadDataAsync(); return true; });
             Exec(s, menu.ItemSelectedCommand, menu.Items.Single(x => x.Title == "Neuer Reifensatz"));
             var form = Assert.IsType<TireNewViewModel>(s.Model<TireNewViewModel>());
 

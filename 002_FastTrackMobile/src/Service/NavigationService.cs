@@ -62,6 +62,8 @@ namespace FastTrack_Mobile.Service
             await app.SavePropertiesAsync();
             Main();
             await LoginViewModel.StartSessionAsync();
+            // The menu was built before the tire types were known (its "Neuer Reifensatz" entry).
+            (Page.Container.TopView?.BindingContext as MainMenuViewModel)?.ReloadData();
         }
 
         public void Main() => Page.Container.SetRoot(new MainMenuView());
