@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Acr.UserDialogs;
 using FastTrack_Mobile.Model.ApiResult;
 using FastTrack_Mobile.Service;
 using FastTrack_Mobile.View.Base;
@@ -88,9 +87,9 @@ namespace FastTrack_Mobile.ViewModel
 
         private async Task TypedObject()
         {
-            var result = await UserDialogs.Instance.PromptAsync(new PromptConfig { InputType = InputType.Name, OkText = "OK", CancelText = "Abbrechen", Title = "Objekt-ID eingeben" });
-            if (result.Ok && !string.IsNullOrWhiteSpace(result.Text))
-                NavigationService.Instance.Object(worldId: result.Text.Trim());
+            var worldId = await UsersViewModel.Ask("Objekt-ID eingeben", "OK");
+            if (worldId != null)
+                NavigationService.Instance.Object(worldId: worldId);
         }
     }
 }

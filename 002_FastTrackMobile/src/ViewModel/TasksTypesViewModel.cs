@@ -85,7 +85,7 @@ namespace FastTrack_Mobile.ViewModel
                 }
                 else
                 {
-                    UserDialogs.Instance.Alert(FTApiService.Instance.LastError?.GetGermanStatusDescription() ?? "Beim Abruf der Daten ist ein Fehler aufgetreten", "Es ist ein Fehler aufgetreten");
+                    UsersViewModel.AlertLastError();
                 }
             }
         }

@@ -155,11 +155,11 @@ namespace FastTrack_Mobile.ViewModel
             if (group == null)
                 return null;
 
-            var name = await UserDialogs.Instance.PromptAsync(new PromptConfig { InputType = InputType.Name, OkText = "Objekt anlegen", CancelText = "Abbrechen", Title = "Namen eingeben" });
-            if (!name.Ok || string.IsNullOrWhiteSpace(name.Text))
+            var name = await UsersViewModel.Ask("Namen eingeben", "Objekt anlegen");
+            if (name == null)
                 return null;
 
-            var worldObject = await Load(FTApiService.Instance.ObjectNew(name.Text.Trim(), type.TypeId, group.GroupId, WorldId, WorldIdDescription, ParentObject?.InternalId,
+            var worldObject = await Load(FTApiService.Instance.ObjectNew(name, type.TypeId, group.GroupId, WorldId, WorldIdDescription, ParentObject?.InternalId,
                 LocationService.Instance.CurrentLatitude, LocationService.Instance.CurrentLongitude));
             if (worldObject == null)
                 ShowError();
