@@ -12,6 +12,7 @@ using FastTrack_Mobile.ViewModel;
 using Mapsui.UI;
 using Xamarin.Forms;
 using Xunit;
+using static FastTrack_Mobile.Tests.ObjectTests;
 
 namespace FastTrack_Mobile.Tests
 {
@@ -82,7 +83,7 @@ namespace FastTrack_Mobile.Tests
             record.WorldIdCommand.Execute(null);
             s.PumpALittle();
             s.Answer("W1");
-            s.Tap("Objekt-ID eingeben");
+            s.Tap("Manuelle Eingabe");
             Assert.True(record.CanSave);
             Save(s, record);
 
@@ -145,9 +146,11 @@ namespace FastTrack_Mobile.Tests
         public void SelectionForAnObjectListsOnlyTheTasksOfItsType()
         {
             using var s = AppSession.Start();
-            var (_, typed, type) = Setup(s);
-            var types = new RecordTaskTasksTypesViewModel("W1", type.TypeId);
-            Wait(s, types.ReloadDataAsync());
+            Setup(s);
+            NavigationService.Instance.Object(worldId: "W1");
+            ObjectScreen(s).NewTaskRecordCommand.Execute(null);
+            s.PumpALittle();
+            var types = (RecordTaskTasksTypesViewModel)Assert.IsType<RecordTaskSelectionView>(s.Top).SelectedItem.BindingContext;
             var section = types.Items.Single();
             Assert.Equal(("Palette", "Zählen"), (section.Title, section.Single().Title));
 

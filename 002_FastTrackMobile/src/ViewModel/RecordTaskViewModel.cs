@@ -93,15 +93,7 @@ namespace FastTrack_Mobile.ViewModel
 
         private async Task SelectWorldId()
         {
-            string[] options = { "Code scannen", "NFC-Tag lesen", "Objekt-ID eingeben" };
-            var choice = await DSAlertView.ShowActionAlertAsync("Objekt wählen", "Abbrechen", null, options);
-            string worldId = null;
-            if (choice == options[0])
-                worldId = ScanDialog.ParseCode(await ScanDialog.ShowAsync());
-            else if (choice == options[1])
-                worldId = await NFCDialog.ShowAsync();
-            else if (choice == options[2])
-                worldId = await Prompt("Objekt-ID eingeben", Record.WorldId);
+            var worldId = await ScanDialog.AskWorldIdAsync();
             if (string.IsNullOrWhiteSpace(worldId))
                 return;
             Record.WorldId = worldId.Trim();

@@ -10,7 +10,6 @@ using FastTrack_Mobile.Service;
 using FastTrack_Mobile.View.Base;
 using CalneZa.Model;
 using CalneZa.View;
-using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 
 namespace FastTrack_Mobile.ViewModel
