@@ -45,7 +45,7 @@ namespace FastTrack_Mobile.Tests
             s.PumpALittle();
         }
 
-        private static WorldObjectViewModel ObjectScreen(AppSession s)
+        internal static WorldObjectViewModel ObjectScreen(AppSession s)
         {
             s.Run(() => s.Top is WorldObjectView && s.Idle);
             return s.Model<WorldObjectViewModel>();

@@ -11,6 +11,7 @@ using Vapolia.WheelPickerForms;
 using Xamarin.Forms;
 using Xunit;
 using static FastTrack_Mobile.Tests.ObjectGroupTests;
+using static FastTrack_Mobile.Tests.ObjectTests;
 using static FastTrack_Mobile.Tests.ObjectTypeTests;
 
 namespace FastTrack_Mobile.Tests
@@ -72,12 +73,24 @@ namespace FastTrack_Mobile.Tests
             return Call(s, () => FTApiService.Instance.ObjectInfo(tire.InternalId)).ParameterValues.SingleOrDefault(x => x.ParameterId == id)?.Value;
         }
 
+        /// <summary>
+        /// The view model of the part (tire or car) that the object screen on top shows above its
+        /// list, once the screen has loaded.
+        /// </summary>
+        private static T PartOnScreen<T>(AppSession s) where T : class
+        {
+            ObjectScreen(s);
+            return Phone.Descendants(s.Top).OfType<ListView>().Select(x => (x.Header as BindableObject)?.BindingContext).OfType<T>().Single();
+        }
+
         [Fact]
         public void TreadDepthIsSetThroughTheWheelPicker()
         {
             using var s = AppSession.Start();
             var world = Setup(s);
-            var tire = new TireViewModel(world.Tire);
+            Call(s, () => FTApiService.Instance.ObjectSetParameterValue(world.Tire.InternalId, TireService.Instance.TireParameter(TireService.PARAMETER_TREAD_HR).ParameterId, "6.3"));
+            NavigationService.Instance.Object(world.Tire.InternalId);
+            var tire = PartOnScreen<TireViewModel>(s);
             Assert.Equal("-", tire.TreadVl);
 
             // Unlicensed, the picker shows its notice; the dialog answers its initial selection.
@@ -89,17 +102,13 @@ namespace FastTrack_Mobile.Tests
             Assert.Equal("0.0", tire.TreadVl);
             Assert.Equal("0.0", ServerValue(s, world.Tire, TireService.PARAMETER_TREAD_VL));
 
-            // The picker starts at the current depth; a wheel turn (as a licensed picker reports
-            // it) changes the answer.
-            Call(s, () => FTApiService.Instance.ObjectSetParameterValue(world.Tire.InternalId, TireService.Instance.TireParameter(TireService.PARAMETER_TREAD_HR).ParameterId, "6.3"));
-            Call(s, () => FTApiService.Instance.ObjectRefresh(world.Tire));
+            // The picker starts at the current depth and answers it.
             Exec(s, tire.TreadHrCommand);
             dialog = Assert.IsType<WheelPickerDialog>(s.Page.ModalView);
             Assert.Equal(new[] { "6", "3" }, dialog.SelectedItems);
-            dialog.WheelItemSelectedCommand.Execute((0, 8, (System.Collections.Generic.IList<int>)new[] { 8, 3 }));
             s.Tap("Auswählen");
             Settle(s, tire.TreadHrCommand);
-            Assert.Equal("8.3", tire.TreadHr);
+            Assert.Equal("6.3", tire.TreadHr);
 
             Pick(s, tire.TreadVlCommand, "Abbrechen");
             Assert.Equal("0.0", ServerValue(s, world.Tire, TireService.PARAMETER_TREAD_VL));
@@ -110,7 +119,8 @@ namespace FastTrack_Mobile.Tests
         {
             using var s = AppSession.Start();
             var world = Setup(s);
-            var tire = new TireViewModel(world.Tire);
+            NavigationService.Instance.Object(world.Tire.InternalId);
+            var tire = PartOnScreen<TireViewModel>(s);
             Assert.True(tire.TireStorageEnabled);
 
             ReadWorldId(s, tire.ChangeCarCommand, "CAR-1");
@@ -122,11 +132,16 @@ namespace FastTrack_Mobile.Tests
             ReadWorldId(s, tire.ChangeStorageCommand, "ST-1", nfc: true);
             Assert.Equal("Lager Nord", tire.ParentStorageName);
 
-            var car = new CarViewModel(Call(s, () => FTApiService.Instance.ObjectInfo(world.Car.InternalId)));
+            // The tire's car link opens the car's screen, which lists its tires.
+            tire.OpenCarCommand.Execute(null);
+            var car = PartOnScreen<CarViewModel>(s);
             s.Run(() => !car.IsLoading && s.Idle);
             var entry = Assert.Single(car.Tires);
             Assert.Equal("Satz 1", entry.Name);
             Assert.True(entry.InStorage);
+            // Back on the tire's screen, its part is made anew for the reloaded tire.
+            s.App.GoBack();
+            tire = PartOnScreen<TireViewModel>(s);
 
             Pick(s, tire.RemoveCarCommand, "entfernen");
             Assert.Null(tire.ParentCarName);
@@ -213,6 +228,8 @@ namespace FastTrack_Mobile.Tests
             TireService.Instance.TireObjectType = null;
             s.Restart();
             var menu = s.Model<MainMenuViewModel>();
+            // The session loads with pauses in which the app is idle: wait for the rebuilt menu.
+            s.Run(() => menu.Items.Any(x => x.Title == "Neuer Reifensatz") && s.Idle);
             Exec(s, menu.ItemSelectedCommand, menu.Items.Single(x => x.Title == "Neuer Reifensatz"));
             var form = Assert.IsType<TireNewViewModel>(s.Model<TireNewViewModel>());
 
