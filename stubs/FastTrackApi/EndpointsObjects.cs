@@ -19,22 +19,7 @@ internal static partial class Endpoints
             r.S.ObjectView(r.S.ByWorldId(LastSegment(r.C)) ?? throw Err(404, $"Kein Objekt mit der Welt-ID {LastSegment(r.C)}")));
 
         // Positions sent with object changes are accepted and not kept.
-        app.Map("POST", "/api/objects", Need.User, r =>
-        {
-            var name = Name(r.Get<string>("name"), "Objekt");
-            var type = Find(r.S.Types, r.Get<long?>("typeId") ?? throw Err(400, "Objekttyp fehlt"), "Objekttyp");
-            var group = r.Get<long?>("groupId") is long g ? Find(r.S.Groups, g, "Objektgruppe") : null;
-            var parent = r.Get<long?>("parentId") is long p ? Find(r.S.Objects, p, "Objekt") : null;
-            if (group != null && group.TypeId != type.Id) throw Err(409, "Die Objektgruppe ist für einen anderen Objekttyp");
-            if (parent != null) CheckChild(r, parent, null);
-            var worldId = r.Get<string>("worldId");
-            if (!string.IsNullOrWhiteSpace(worldId) && r.S.ByWorldId(worldId) != null) throw Err(409, $"Die Welt-ID {worldId} ist bereits vergeben");
-            var o = new WorldObj { Id = r.S.Id("object"), Name = name, TypeId = type.Id, GroupId = group?.Id };
-            if (!string.IsNullOrWhiteSpace(worldId)) o.WorldIds.Add(new FTApiWorldId { WorldId = worldId, Description = r.Get<string>("worldIdDescription") });
-            r.S.Objects.Add(o.Id, o);
-            parent?.Children.Add(o.Id);
-            return r.S.ObjectView(o);
-        });
+        app.Map("POST", "/api/objects", Need.User, ObjectNew);
 
         app.Map("PUT", "/api/objects/{id:long}/group/{groupId:long}", Need.User, r =>
         {
@@ -149,6 +134,24 @@ internal static partial class Endpoints
             var (name, bytes) = r.S.Files.TryGetValue(r.Id(), out var f) ? f : throw Err(404, $"Datei {r.Id()} nicht gefunden");
             return Results.File(bytes, ContentTypes.TryGetContentType(name, out var type) ? type : "application/octet-stream", name);
         });
+    }
+
+    /// <summary>Creates an object (POST /api/objects); the seed makes its objects with it too.</summary>
+    internal static FTApiWorldObject ObjectNew(Req r)
+    {
+        var name = Name(r.Get<string>("name"), "Objekt");
+        var type = Find(r.S.Types, r.Get<long?>("typeId") ?? throw Err(400, "Objekttyp fehlt"), "Objekttyp");
+        var group = r.Get<long?>("groupId") is long g ? Find(r.S.Groups, g, "Objektgruppe") : null;
+        var parent = r.Get<long?>("parentId") is long p ? Find(r.S.Objects, p, "Objekt") : null;
+        if (group != null && group.TypeId != type.Id) throw Err(409, "Die Objektgruppe ist für einen anderen Objekttyp");
+        if (parent != null) CheckChild(r, parent, null);
+        var worldId = r.Get<string>("worldId");
+        if (!string.IsNullOrWhiteSpace(worldId) && r.S.ByWorldId(worldId) != null) throw Err(409, $"Die Welt-ID {worldId} ist bereits vergeben");
+        var o = new WorldObj { Id = r.S.Id("object"), Name = name, TypeId = type.Id, GroupId = group?.Id };
+        if (!string.IsNullOrWhiteSpace(worldId)) o.WorldIds.Add(new FTApiWorldId { WorldId = worldId, Description = r.Get<string>("worldIdDescription") });
+        r.S.Objects.Add(o.Id, o);
+        parent?.Children.Add(o.Id);
+        return r.S.ObjectView(o);
     }
 
     /// <summary>

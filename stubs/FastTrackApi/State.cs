@@ -16,7 +16,7 @@ internal class ObjGroup { public long Id; public string Name; public long TypeId
 internal class ActRecord { public long ActivityId; public FTApiActivityRecord Record; }
 internal class WorldObj
 {
-    public long Id, TypeId; public long? GroupId; public string Name;
+    public long Id, TypeId; public long? GroupId; public string Name, Description;
     public List<FTApiWorldId> WorldIds = []; public List<long> Children = [];
     public List<FTApiTaskRecord> Records = []; public List<ActRecord> Activities = [];
     public SortedDictionary<long, string> Values = [];
@@ -52,6 +52,21 @@ internal class State
             if (u.GroupId != null && !UserGroups.ContainsKey(u.GroupId.Value)) throw new ArgumentException($"seed: user {u.Name} names unknown group {u.GroupId}");
             Users.Add(Id("user", u.UserId), new User { Id = _ids["user"], Name = u.Name, Password = u.Password, FullName = u.FullName, Type = u.Type, Assign = u.ObjectAssignmentEnabled, GroupId = u.GroupId });
         }
+        foreach (var t in seed.ObjectTypes ?? [])
+            Types.Add(Id("type", t.TypeId), new ObjType { Id = _ids["type"], Name = t.Name, IsParent = t.IsParentObject });
+        foreach (var g in seed.ObjectGroups ?? [])
+        {
+            if (!Types.ContainsKey(g.TypeId)) throw new ArgumentException($"seed: object group {g.Name} names unknown type {g.TypeId}");
+            Groups.Add(Id("group", g.GroupId), new ObjGroup { Id = _ids["group"], Name = g.Name, TypeId = g.TypeId });
+        }
+        // Objects are made by the server's own POST /api/objects, as an admin makes them, and then
+        // get their description, which no call writes.
+        foreach (var o in seed.Objects ?? [])
+        {
+            var r = new Req(this, null, JsonSerializer.Serialize(o)) { Me = new User { Type = FTApiUserInfo.TYPE_ADMIN } };
+            try { Objects[Endpoints.ObjectNew(r).InternalId].Description = r.Get<string>("description"); }
+            catch (ApiError e) { throw new ArgumentException("seed: " + e.Message); }
+        }
     }
 
     private class Seed
@@ -59,9 +74,14 @@ internal class State
         public List<FTApiUserGroup> UserGroups { get; set; }
         public List<SeedUser> Users { get; set; }
         public List<FTApiTask> Tasks { get; set; }
+        public List<FTApiObjectTypeShort> ObjectTypes { get; set; }
+        public List<SeedObjGroup> ObjectGroups { get; set; }
+        public List<JsonElement> Objects { get; set; }
     }
 
     private class SeedUser : FTApiUserInfo { public string Password { get; set; } public long? GroupId { get; set; } }
+
+    private class SeedObjGroup : FTApiObjectGroupShort { public long TypeId { get; set; } }
 
     /// <summary>The next id of a kind; a wanted (seeded) id is taken when given.</summary>
     public long Id(string kind, long? wanted = null)
@@ -163,7 +183,7 @@ internal class State
 
     public FTApiWorldObject ObjectView(WorldObj o) => new()
     {
-        InternalId = o.Id, Name = o.Name, Type = TypeShort(o.TypeId), Group = GroupShort(o.GroupId),
+        InternalId = o.Id, Name = o.Name, Description = o.Description, Type = TypeShort(o.TypeId), Group = GroupShort(o.GroupId),
         WorldIds = o.WorldIds.Select(w => new FTApiWorldId { WorldId = w.WorldId, Description = w.Description }).ToArray(),
         Parents = Objects.Values.Where(p => p.Children.Contains(o.Id)).Select(p => new FTApiWorldObjectParent { InternalId = p.Id, Name = p.Name, Type = TypeShort(p.TypeId) }).ToArray(),
         Children = o.Children.Where(Objects.ContainsKey).Select(id => ChildView(Objects[id])).ToArray(),

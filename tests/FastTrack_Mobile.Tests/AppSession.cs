@@ -30,10 +30,10 @@ namespace FastTrack_Mobile.Tests
         public DSNavigationPage Page { get; private set; }
         public StringWriter Output { get; } = new StringWriter();
 
-        private AppSession(TimeSpan? tokenLifetime)
+        private AppSession(TimeSpan? tokenLifetime, string seedPath)
         {
             // Off the main thread: the server must not wait on the phone's main-thread queue.
-            Server = System.Threading.Tasks.Task.Run(() => FastTrackServer.Start(tokenLifetime: tokenLifetime)).Result;
+            Server = System.Threading.Tasks.Task.Run(() => FastTrackServer.Start(seedPath: seedPath, tokenLifetime: tokenLifetime)).Result;
             Folder = Phone.Init();
             PermissionStore.FilePath = Path.Combine(Folder, "permissions.txt");
             foreach (var permission in new[] { "Camera", "Photos", "LocationWhenInUse", "Microphone", "Storage" })
@@ -47,11 +47,12 @@ namespace FastTrack_Mobile.Tests
         }
 
         /// <summary>
-        /// Starts the app; with a user name it logs in through the login screen.
+        /// Starts the app; with a user name it logs in through the login screen. The server starts
+        /// from its seed.json, or from the given seed file.
         /// </summary>
-        public static AppSession Start(string user = "admin", string password = "admin", TimeSpan? tokenLifetime = null)
+        public static AppSession Start(string user = "admin", string password = "admin", TimeSpan? tokenLifetime = null, string seedPath = null)
         {
-            var session = new AppSession(tokenLifetime);
+            var session = new AppSession(tokenLifetime, seedPath);
             session.Restart();
             if (user != null)
                 session.Login(user, password);

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -91,8 +92,14 @@ namespace FastTrack_Mobile.Tests
         [Fact]
         public void AnUnknownIdCreatesTheObjectBelowTheParentAndCancellingLeaves()
         {
-            using var s = AppSession.Start();
-            var press = Seed(s);
+            // Only the server's own data gives an object a description.
+            var seed = Path.GetTempFileName();
+            File.WriteAllText(seed, @"{ ""Users"": [{ ""Name"": ""admin"", ""Password"": ""admin"", ""Type"": 1 }],
+                ""ObjectTypes"": [{ ""Name"": ""Maschine"", ""IsParentObject"": true }, { ""Name"": ""Bauteil"" }],
+                ""ObjectGroups"": [{ ""Name"": ""Halle A"", ""TypeId"": 1 }, { ""Name"": ""Teile"", ""TypeId"": 2 }],
+                ""Objects"": [{ ""Name"": ""Presse"", ""TypeId"": 1, ""GroupId"": 1, ""WorldId"": ""P-1"", ""Description"": ""Handbuch: https://ft.example/presse"" }] }");
+            using var s = AppSession.Start(seedPath: seed);
+            File.Delete(seed);
 
             s.Answer("X-1");
             Menu(s, "Objekt-ID eingeben");
@@ -101,7 +108,18 @@ namespace FastTrack_Mobile.Tests
             Assert.IsType<MainMenuView>(s.Top);
             Assert.Null(Wait(s, Api.ObjectInfoByWorldId("X-1")));
 
-            NavigationService.Instance.Object(worldId: "K-1", worldIdDescription: "Etikett", worldObject: press);
+            // The description is shown, and tapping it opens its link.
+            s.Answer("P-1");
+            Menu(s, "Objekt-ID eingeben");
+            var press = ObjectScreen(s);
+            Assert.Equal("Handbuch: https://ft.example/presse", press.ParsedDescription);
+            Uri opened = null;
+            FormsPlatform.PhonePlatform.UriOpened = uri => opened = uri;
+            press.DescriptionCommand.Execute(null);
+            Assert.Equal("https://ft.example/presse", opened?.ToString());
+            Home(s);
+
+            NavigationService.Instance.Object(worldId: "K-1", worldIdDescription: "Etikett", worldObject: press.WorldObject);
             s.PumpALittle();
             s.Tap("Objekt anlegen");
             s.Tap("Bauteil");
@@ -113,10 +131,11 @@ namespace FastTrack_Mobile.Tests
             var screen = ObjectScreen(s);
             Assert.Equal("Kolben", screen.Name);
             Assert.Equal("Presse", screen.ParentName);
+            Assert.Equal("Handbuch: https://ft.example/presse", screen.ParsedParentDescription);
             Assert.Equal("Teile", screen.GroupName);
             var created = Wait(s, Api.ObjectInfoByWorldId("K-1"));
             Assert.Equal("Etikett", created.WorldIds.Single().Description);
-            Assert.Equal(press.InternalId, created.Parents.Single().InternalId);
+            Assert.Equal(press.WorldObject.InternalId, created.Parents.Single().InternalId);
         }
 
         [Fact]
