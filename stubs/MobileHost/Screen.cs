@@ -1,5 +1,6 @@
 // Stands in for the phone's display: prints the visible screen of the app as text and numbers every
-// element that takes a tap or text, so that the commands of Program.cs can refer to it.
+// element that takes a tap or text, so that the commands of Program.cs can refer to it. A map it shows
+// gets what the map renderer gives it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -140,9 +141,18 @@ namespace MobileHost
                     Line(checkBox.IsChecked ? "(x)" : "( )");
                     return;
                 case MapsUIView map:
+                    // The map renderer's part when a map is first shown: the view's navigation goes to
+                    // the native map's navigator, and the map goes to its Home once.
+                    if (map.NavigateToAction == null)
+                    {
+                        map.NavigateToAction = map.NativeMap.Navigator.NavigateTo;
+                        map.NativeMap.Home?.Invoke(map.NativeMap.Navigator);
+                    }
                     var circles = (map.Circles?.OfType<MapCircle>() ?? Enumerable.Empty<MapCircle>())
                         .Select(c => FormattableString.Invariant($" {c.Latitude},{c.Longitude} r={c.Radius}"));
-                    Line($"[{Number(map, null)}] KARTE{string.Concat(circles)}");
+                    var centre = map.NativeMap.Center == null ? null : Mapsui.Projection.SphericalMercator.ToLonLat(map.NativeMap.Center.X, map.NativeMap.Center.Y);
+                    var middle = centre == null ? "" : FormattableString.Invariant($" Mitte {Math.Round(centre.Y, 6)},{Math.Round(centre.X, 6)}");
+                    Line($"[{Number(map, null)}] KARTE{middle}{string.Concat(circles)}");
                     return;
                 case ListView list:
                     WalkList(list, labels);

@@ -39,7 +39,7 @@ namespace Mapsui
         public List<IWidget> Widgets { get; } = new List<IWidget>();
         public List<BaseLayer> Layers { get; } = new List<BaseLayer>();
 
-        /// <summary>Where the map goes when it is first shown (the view calls it with Navigator).</summary>
+        /// <summary>Where the map goes when it is first shown (the map renderer, here the phone host, calls it once with Navigator).</summary>
         public Action<INavigator> Home { get; set; }
 
         public INavigator Navigator { get; }
