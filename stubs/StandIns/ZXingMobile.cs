@@ -63,8 +63,8 @@ namespace ZXing.Net.Mobile.Forms
         /// <summary>The preview size picked when the camera delivered its first frame.</summary>
         public CameraResolution SelectedResolution { get; private set; }
 
-        /// <summary>This phone's camera has no torch.</summary>
-        public bool HasTorch => false;
+        /// <summary>This phone's camera has a torch.</summary>
+        public bool HasTorch => true;
 
         public bool IsTorchOn
         {

@@ -82,8 +82,12 @@ namespace FastTrack_Mobile.Tests
             Assert.True(ObjectScreen(s).CanCreateTaskRecords);
             Home(s);
 
-            // A cancelled scan stays on the menu.
+            // The light row turns the torch on; a cancelled scan stays on the menu.
             Menu(s, "Objekt scannen");
+            var light = s.Page.ModalView.FindByName<StackLayout>("TorchLayout");
+            Assert.True(light.IsVisible);
+            light.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(light);
+            Assert.True(s.Page.ModalView.FindByName<Switch>("TorchSwitch").IsToggled);
             s.Tap("Abbrechen");
             Assert.IsType<MainMenuView>(s.Top);
         }
