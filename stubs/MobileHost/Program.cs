@@ -94,6 +94,9 @@ namespace MobileHost
                     return app.GoBack() ? null : "(zurück nicht möglich)";
                 case "nfc" when args.Length == 1:
                     return Plugin.NFC.CrossNFC.Current.PresentTag(args[0]) ? null : "(kein NFC-Leser aktiv)";
+                case "nfc-off" when args.Length == 0:
+                case "nfc-on" when args.Length == 0:
+                    return Do(() => Plugin.NFC.CrossNFC.Current.IsEnabled = command == "nfc-on");
                 case "scan" when rest.Length > 0:
                     return ZXing.Net.Mobile.Forms.ZXingScannerView.PresentCode(rest) ? null : "(kein Scanner aktiv)";
                 case "gps" when args.Length == 2:

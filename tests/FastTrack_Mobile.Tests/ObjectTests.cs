@@ -72,6 +72,16 @@ namespace FastTrack_Mobile.Tests
                 Home(s);
             }
 
+            // Switching NFC off closes the dialog; while it is off, the dialog does not open.
+            Menu(s, "Objekt per NFC öffnen");
+            CrossNFC.Current.IsEnabled = false;
+            s.PumpALittle();
+            Assert.False(s.Page.HasModalView);
+            Menu(s, "Objekt per NFC öffnen");
+            CrossNFC.Current.IsEnabled = true;
+            Assert.True(s.Printed("ALERT : NFC nicht verfügbar"));
+            Assert.False(s.Page.HasModalView);
+
             Menu(s, "Objekt per NFC öffnen");
             Assert.True(CrossNFC.Current.PresentTag("04AB"));
             Assert.Equal("Halle A", ObjectScreen(s).GroupName);
