@@ -73,6 +73,16 @@ namespace FastTrack_Mobile.Tests
                 Home(s);
             }
 
+            // Switching NFC off closes the dialog; while it is off, the dialog does not open.
+            Menu(s, "Objekt per NFC öffnen");
+            CrossNFC.Current.IsEnabled = false;
+            s.PumpALittle();
+            Assert.False(s.Page.HasModalView);
+            Menu(s, "Objekt per NFC öffnen");
+            CrossNFC.Current.IsEnabled = true;
+            Assert.True(s.Printed("ALERT : NFC nicht verfügbar"));
+            Assert.False(s.Page.HasModalView);
+
             Menu(s, "Objekt per NFC öffnen");
             Assert.True(CrossNFC.Current.PresentTag("04AB"));
             Assert.Equal("Halle A", ObjectScreen(s).GroupName);
@@ -83,8 +93,12 @@ namespace FastTrack_Mobile.Tests
             Assert.True(ObjectScreen(s).CanCreateTaskRecords);
             Home(s);
 
-            // A cancelled scan stays on the menu.
+            // The light row turns the torch on; a cancelled scan stays on the menu.
             Menu(s, "Objekt scannen");
+            var light = s.Page.ModalView.FindByName<StackLayout>("TorchLayout");
+            Assert.True(light.IsVisible);
+            light.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(light);
+            Assert.True(s.Page.ModalView.FindByName<Switch>("TorchSwitch").IsToggled);
             s.Tap("Abbrechen");
             Assert.IsType<MainMenuView>(s.Top);
         }
