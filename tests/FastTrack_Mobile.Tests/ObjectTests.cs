@@ -297,6 +297,13 @@ namespace FastTrack_Mobile.Tests
             var record = s.Model<WorldObjectTaskRecordViewModel>();
             Assert.Equal("los", record.Text);
             Assert.Equal(52.5201, record.LocationCircles.Single().Latitude);
+            // Given its navigation by the map renderer, as the phone gives it, the view centres the
+            // map on the record's position.
+            var map = Phone.Descendants(s.Top).OfType<MapsUIView>().Single();
+            map.NavigateToAction = map.NativeMap.Navigator.NavigateTo;
+            s.Run(() => map.NativeMap.Center != null);
+            var centre = Mapsui.Projection.SphericalMercator.ToLonLat(map.NativeMap.Center.X, map.NativeMap.Center.Y);
+            Assert.Equal((52.5201, 13.4051), (Math.Round(centre.Y, 4), Math.Round(centre.X, 4)));
         }
     }
 }
