@@ -30,9 +30,10 @@ namespace FastTrack_Mobile.Tests
         private static GlobalRecordService Records => GlobalRecordService.Instance;
 
         /// <summary>
-        /// An object W1 of a type and group, a general task and a task of that type, all writable.
+        /// An object W1 of a type and group, a general task and a task of that type, all writable;
+        /// answers the general task.
         /// </summary>
-        private static (FTApiTask general, FTApiTask typed, FTApiObjectTypeShort type) Setup(AppSession s)
+        private static FTApiTask Setup(AppSession s)
         {
             var type = Wait(s, Api.ObjectTypeNew("Palette", false));
             var group = Wait(s, Api.ObjectGroupNew("Lager", type.TypeId));
@@ -44,7 +45,7 @@ namespace FastTrack_Mobile.Tests
             Wait(s, Api.TaskSetObjectType(Wait(s, Api.TaskNew("Öffnen")).TaskId, other.TypeId));
             Wait(s, Api.UserGroupAuthorizeAll(1));
             Wait(s, Records.UpdateTaskList());
-            return (general, typed, type);
+            return general;
         }
 
         private static RecordTaskViewModel Open(AppSession s, FTApiTask task, string worldId)
@@ -68,7 +69,7 @@ namespace FastTrack_Mobile.Tests
         {
             using var s = AppSession.Start();
             DependencyService.Register<IDSMediaService, ConsoleMediaService>();
-            var (general, _, _) = Setup(s);
+            var general = Setup(s);
             var photo = Path.Combine(s.Folder, "photo.jpg");
             File.WriteAllBytes(photo, new byte[] { 1, 2, 3, 4 });
 
@@ -101,7 +102,7 @@ namespace FastTrack_Mobile.Tests
         public void LeavingUnsavedDropsTheFolder()
         {
             using var s = AppSession.Start();
-            var (general, _, _) = Setup(s);
+            var general = Setup(s);
             var record = Open(s, general, "W1");
             Assert.False(record.ShowWorldId);
             Assert.Single(Directory.GetDirectories(GlobalRecordService.WorkingDirectoryPath));
@@ -114,7 +115,7 @@ namespace FastTrack_Mobile.Tests
         public void WithoutPositionTheRecordStaysPendingUntilOneIsKnown()
         {
             using var s = AppSession.Start();
-            var (general, _, _) = Setup(s);
+            var general = Setup(s);
             LocationService.Instance.CurrentLatitude = null;
             LocationService.Instance.CurrentLongitude = null;
             Save(s, Open(s, general, "W1"));
@@ -132,7 +133,7 @@ namespace FastTrack_Mobile.Tests
         public void ServerRefusalDropsTheRecordWhileNoAnswerKeepsIt()
         {
             using var s = AppSession.Start();
-            var (general, _, _) = Setup(s);
+            var general = Setup(s);
             Save(s, Open(s, general, "UNBEKANNT"));
             Assert.Equal(0, Records.PendingRecords);
             Assert.True(s.Printed("ALERT Es ist ein Fehler aufgetreten: Der Eintrag wurde nicht gefunden"));
