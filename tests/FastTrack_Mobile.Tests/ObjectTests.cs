@@ -8,6 +8,8 @@ using FastTrack_Mobile.Service;
 using FastTrack_Mobile.View;
 using FastTrack_Mobile.View.Base;
 using FastTrack_Mobile.ViewModel;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Plugin.NFC;
 using Xamarin.Forms;
 using Xunit;
@@ -180,7 +182,10 @@ namespace FastTrack_Mobile.Tests
             File.WriteAllBytes(path, new byte[] { 1, 2, 3 });
             var file = Wait(s, Api.FileUpload(path));
             var photo = new FTApiMediaAttachment { Type = FTApiMediaAttachment.MediaType.Image, Value = file.FileId, Comment = "Ölstand" };
-            Wait(s, Api.ObjectRecordTask(press.InternalId, null, task.TaskId, 52.52, 13.405, "Öl", new[] { photo }));
+            var videoPath = Path.Combine(s.Folder, "Halle <B> & Tor.mp4");
+            File.WriteAllBytes(videoPath, new byte[] { 4, 5, 6 });
+            var video = new FTApiMediaAttachment { Type = FTApiMediaAttachment.MediaType.Video, Value = Wait(s, Api.FileUpload(videoPath)).FileId };
+            Wait(s, Api.ObjectRecordTask(press.InternalId, null, task.TaskId, 52.52, 13.405, "Öl", new[] { photo, video }));
 
             NavigationService.Instance.Object(press.InternalId);
             var screen = ObjectScreen(s);
@@ -192,11 +197,35 @@ namespace FastTrack_Mobile.Tests
             s.PumpALittle();
             Assert.Equal("Halle B", screen.GroupName);
 
-            var media = screen.MediaRecords.Single();
+            var media = screen.MediaRecords[0];
             Assert.Equal(Api.FileUrl(file.FileId), ((UriImageSource)media.Preview).Uri.ToString());
             screen.MediaRecordCommand.Execute(media);
             s.PumpALittle();
             Assert.IsType<MediaPreviewView>(s.Top);
+
+            // A video is downloaded and played under the server's file name, kept as text in the page.
+            NavigationService.Instance.Pop();
+            screen.MediaRecordCommand.Execute(screen.MediaRecords[1]);
+            Assert.Contains("Halle &lt;B&gt; &amp; Tor.mp4\" controls", VideoPage(s));
+
+            // A server that names no file: the video keeps the name in its address.
+            var plain = WebApplication.Create();
+            plain.Urls.Add("http://127.0.0.1:0");
+            plain.MapGet("/videos/clip.mp4", () => Results.Bytes(new byte[] { 7, 8, 9 }, "video/mp4"));
+            Task.Run(() => plain.StartAsync()).Wait();
+            NavigationService.Instance.Pop();
+            NavigationService.Instance.MediaPreview(plain.Urls.First() + "/videos/clip.mp4", MediaPreviewTypeHint.Video, null);
+            Assert.Contains("clip.mp4\" controls", VideoPage(s));
+            Task.Run(() => plain.StopAsync()).Wait();
+        }
+
+        /// <summary>
+        /// The page that the video preview on top shows, once its download has finished.
+        /// </summary>
+        private static string VideoPage(AppSession s)
+        {
+            s.Run(() => s.Idle && !s.Page.HasModalView && Phone.Descendants(s.Top).OfType<WebView>().Any());
+            return ((HtmlWebViewSource)Phone.Descendants(s.Top).OfType<WebView>().Single().Source).Html;
         }
 
         [Fact]
@@ -216,6 +245,17 @@ namespace FastTrack_Mobile.Tests
             s.PumpALittle();
             s.Tap("Manuelle Eingabe");
             Assert.Equal("Kolben", links.Children.Single().Name);
+
+            // Offline, the lookup answers nothing: the error is shown and the known links stay.
+            var online = ApiConfig.BaseUrl;
+            ApiConfig.BaseUrl = "http://127.0.0.1:9";
+            s.Answer("K-2");
+            links.NewChildCommand.Execute(null);
+            s.PumpALittle();
+            s.Tap("Manuelle Eingabe");
+            Assert.True(s.Printed("ALERT : Beim Abruf der Daten ist ein Fehler aufgetreten"));
+            Assert.True(links.HasChildren);
+            ApiConfig.BaseUrl = online;
 
             links.NewChildCommand.Execute(null);
             s.PumpALittle();

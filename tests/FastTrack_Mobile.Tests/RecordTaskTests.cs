@@ -30,8 +30,8 @@ namespace FastTrack_Mobile.Tests
         private static GlobalRecordService Records => GlobalRecordService.Instance;
 
         /// <summary>
-        /// An object W1 of a type and group, a general task and a task of that type, all writable;
-        /// answers the general task.
+        /// An object W1 of a type and group, a general task, a task of that type and one of that
+        /// group, all writable; answers the general task.
         /// </summary>
         private static FTApiTask Setup(AppSession s)
         {
@@ -43,6 +43,7 @@ namespace FastTrack_Mobile.Tests
             var typed = Wait(s, Api.TaskNew("Zählen"));
             Wait(s, Api.TaskSetObjectType(typed.TaskId, type.TypeId));
             Wait(s, Api.TaskSetObjectType(Wait(s, Api.TaskNew("Öffnen")).TaskId, other.TypeId));
+            Wait(s, Api.TaskSetObjectGroup(Wait(s, Api.TaskNew("Umlagern")).TaskId, group.GroupId));
             Wait(s, Api.UserGroupAuthorizeAll(1));
             Wait(s, Records.UpdateTaskList());
             return general;
@@ -158,6 +159,11 @@ namespace FastTrack_Mobile.Tests
             types.ItemSelectedCommand.Execute(section.Single());
             s.PumpALittle();
             Assert.Equal(("Zählen", "Palette", "W1"), (s.Model<RecordTaskViewModel>().TaskName, s.Model<RecordTaskViewModel>().TypeName, s.Model<RecordTaskViewModel>().WorldId));
+
+            // The single list without filters has a section for each type, each group and the general tasks.
+            var list = (RecordTaskTasksListViewModel)new RecordTaskSelectionListView().BindingContext;
+            Wait(s, list.ReloadDataAsync());
+            Assert.Equal(new[] { "Kiste", "Palette", "Lager", "Allgemein" }, list.Items.Select(x => x.Title));
         }
 
         [Fact]

@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CalneZa.View;
+using FastTrack_Mobile.Config;
 using FastTrack_Mobile.Model.ApiResult;
 using FastTrack_Mobile.Service;
 using FastTrack_Mobile.View;
 using FastTrack_Mobile.ViewModel;
 using FastTrack_Mobile.ViewModel.Base;
 using FastTrack_Mobile.ViewModel.SelectTaskViewModels;
+using StandIns;
 using Xunit;
 
 namespace FastTrack_Mobile.Tests
@@ -141,6 +143,42 @@ namespace FastTrack_Mobile.Tests
             var server = Call(() => FTApiService.Instance.ActivityList()).Single();
             Assert.Equal((0, "Inventur"), (server.StartingTasks.Count, server.EndingTasks.Single().Name));
             Assert.Empty(activity.StartingTasks);
+
+            // Deleting from the list stays on the list, which loads again.
+            NavigationService.Instance.Pop();
+            Run(s, activities.ItemOptionsCommand, activities.Items.Single());
+            s.Tap("Activity löschen");
+            Assert.IsType<ActivitiesView>(s.Top);
+            Assert.Empty(activities.Items);
+        }
+
+        [Fact]
+        public void NoGroupTaskIsOfferedWithoutTheTaskList()
+        {
+            using var s = AppSession.Start();
+            Catalog();
+            var online = ApiConfig.BaseUrl;
+            ApiConfig.BaseUrl = "http://127.0.0.1:9";
+            NavigationService.Instance.Tasks();
+            s.PumpALittle();
+            var groups = Tab<TasksGroupsViewModel>(s, "Objektgruppen");
+
+            // The task list fails once more; the groups that follow load.
+            StandInConsole.Out = new Reconnecting(online);
+            Run(s, groups.NewTaskCommand);
+            StandInConsole.Out = s.Output;
+            Assert.False(s.Page.HasModalView);
+            Assert.Empty(Call(() => FTApiService.Instance.TaskListFull()));
+        }
+
+        /// <summary>
+        /// The console the dialogs print to; the server answers again from the next printed line on.
+        /// </summary>
+        private sealed class Reconnecting : System.IO.StringWriter
+        {
+            private readonly string url;
+            public Reconnecting(string url) => this.url = url;
+            public override void WriteLine(string value) => ApiConfig.BaseUrl = url;
         }
 
         [Fact]

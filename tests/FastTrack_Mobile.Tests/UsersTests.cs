@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using CalneZa.View;
+using FastTrack_Mobile.Config;
 using FastTrack_Mobile.Model.ApiResult;
 using FastTrack_Mobile.Service;
 using FastTrack_Mobile.View;
@@ -51,6 +52,17 @@ namespace FastTrack_Mobile.Tests
             Run(s, user.PasswordCommand);
             s.Tap("Passwort zurücksetzen");
             Assert.True(s.Printed("ALERT : Das Passwort wurde auf den Standardwert zurückgesetzt"));
+
+            // A user screen that could not load takes the type once the server answers again.
+            var online = ApiConfig.BaseUrl;
+            ApiConfig.BaseUrl = "http://127.0.0.1:9";
+            NavigationService.Instance.User(((FTApiUserInfo)Row(users, "maria").Value).UserId);
+            s.PumpALittle();
+            ApiConfig.BaseUrl = online;
+            var unloaded = s.Model<UserViewModel>();
+            Run(s, unloaded.TypeCommand);
+            s.Tap("Benutzer");
+            Assert.Equal("Benutzer", unloaded.Type);
         }
 
         [Fact]

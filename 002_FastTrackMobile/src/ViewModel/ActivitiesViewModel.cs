@@ -87,8 +87,8 @@ namespace FastTrack_Mobile.ViewModel
 
                 await (Application.Current as App).HideLoading();
 
-                // Pops the page after either alert, whether or not the delete succeeded.
-                NavigationService.Instance.Pop();
+                // Reloads the list after either alert, whether or not the delete succeeded.
+                ReloadData();
             }
         }
 

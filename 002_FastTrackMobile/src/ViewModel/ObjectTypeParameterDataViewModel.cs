@@ -186,8 +186,8 @@ namespace FastTrack_Mobile.ViewModel
                 Title = "Namen eingeben",
             });
 
-            // Duplicate check runs against the values list, not the existing sub-category names.
-            if (result.Ok && !string.IsNullOrWhiteSpace(result.Text) && !DisplayCategory.Values.Contains(result.Text))
+            // Duplicate check runs against the existing sub-category names.
+            if (result.Ok && !string.IsNullOrWhiteSpace(result.Text) && !DisplayCategory.SubCategories.Any(x => x.Name == result.Text))
             {
                 DisplayCategory.SubCategories.Add(new FTApiDataCategory(result.Text, null));
                 // Sub-categories are kept sorted by name; this assumes every sub-category has a

@@ -24,8 +24,7 @@ namespace FastTrack_Mobile.ViewModel
         /// </summary>
         private long TypeIdFilter { get; set; }
         /// <summary>
-        /// This is compared for exact equality, so only a group whose id equals this value gets a
-        /// section. With the default 0, that is only a group with id 0.
+        /// A value of 0 or less shows every group section; a positive value keeps only that group.
         /// </summary>
         private long GroupIdFilter { get; set; }
 
@@ -105,7 +104,7 @@ namespace FastTrack_Mobile.ViewModel
 
             foreach (var group in listOfGroups)
             {
-                if (group.Key != GroupIdFilter)
+                if (GroupIdFilter > 0 && group.Key != GroupIdFilter)
                 {
                     continue;
                 }

@@ -118,7 +118,7 @@ namespace FastTrack_Mobile.ViewModel
             var objectGroups = await FTApiService.Instance.ObjectGroupList();
             await (Application.Current as App).HideLoading();
 
-            if (objectGroups != null)
+            if (existingTasks != null && objectGroups != null)
             {
                 var allItems = objectGroups
                             .Select(x => x.Name)
@@ -164,7 +164,7 @@ namespace FastTrack_Mobile.ViewModel
                             ReloadData();
 
                         }
-                        else UserDialogs.Instance.Alert(FTApiService.Instance.LastError.GetGermanStatusDescription(), "Es ist ein Fehler aufgetreten");
+                        else UsersViewModel.AlertLastError();
                     }
                 }
             }

@@ -160,7 +160,7 @@ namespace FastTrack_Mobile.ViewModel
 
             // The uprank or downrank call is only sent when the chosen type differs from the
             // current one; choosing the current type does nothing and skips the reload.
-            if (result.Equals("Admin") && UserInfo.Type != FTApiUserInfo.TYPE_ADMIN)
+            if (result.Equals("Admin") && UserInfo?.Type != FTApiUserInfo.TYPE_ADMIN)
             {
                 await (Xamarin.Forms.Application.Current as App).ShowLoading();
 
@@ -172,7 +172,7 @@ namespace FastTrack_Mobile.ViewModel
 
                 await ReloadData();
             }
-            else if (result.Equals("Benutzer") && UserInfo.Type != FTApiUserInfo.TYPE_USER)
+            else if (result.Equals("Benutzer") && UserInfo?.Type != FTApiUserInfo.TYPE_USER)
             {
                 await (Xamarin.Forms.Application.Current as App).ShowLoading();
 

@@ -65,10 +65,10 @@ namespace FastTrack_Mobile.ViewModel
         {
             await (Xamarin.Forms.Application.Current as App).ShowLoading();
 
-            this.WorldObject = await FTApiService.Instance.ObjectInfo(this.ObjectId);
+            this.WorldObject = await FTApiService.Instance.ObjectInfo(this.ObjectId) ?? this.WorldObject;
 
-            // A failed fetch leaves the old lists in place; only a loaded object with WorldIds
-            // replaces them.
+            // A failed fetch keeps the known object, so the lists and flags stay as they were;
+            // only an object with WorldIds fills the lists.
             if (this.WorldObject?.WorldIds != null)
             {
                 Parents.Clear();
@@ -165,9 +165,9 @@ namespace FastTrack_Mobile.ViewModel
                     }
                     else
                     {
-                        // Reached when no service error is set; if the lookup returned null
-                        // this dereference is reached with worldObject null.
-                        if (worldObject.InternalId == this.WorldObject.InternalId)
+                        // Reached when no service error is set; a lookup that returned null
+                        // gets the generic message.
+                        if (worldObject?.InternalId == this.WorldObject.InternalId)
                         {
                             UserDialogs.Instance.Alert("Objekte können nicht mit sich selbst verknüpft werden");
                         }

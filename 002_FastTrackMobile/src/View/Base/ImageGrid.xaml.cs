@@ -28,7 +28,7 @@ namespace FastTrack_Mobile.View.Base
             propertyChanged: ImageSizePropertyChanged);
 
         public static readonly BindableProperty ImagesPerRowProperty = BindableProperty.Create(
-            "ImagePerRow",
+            nameof(ImagesPerRow),
             typeof(int),
             typeof(ImageGrid),
             defaultValue: 0,

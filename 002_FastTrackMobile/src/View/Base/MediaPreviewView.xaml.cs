@@ -135,6 +135,11 @@ namespace FastTrack_Mobile.View.Base
                     }
                 }
 
+                if (string.IsNullOrEmpty(filename))
+                {
+                    filename = Path.GetFileName(new Uri(uriString).LocalPath);
+                }
+
                 if (!string.IsNullOrEmpty(filename) && filename != "." && filename != "..")
                 {
                     movePath = Path.Combine(Path.GetDirectoryName(downloadPath), filename);
@@ -178,7 +183,7 @@ namespace FastTrack_Mobile.View.Base
                             var webView = new Xamarin.Forms.WebView();
                             webView.BackgroundColor = Xamarin.Forms.Color.Black;
                             var html = "<!doctype html><html><head><meta charset=\"utf-8\" /><meta name=\"viewport\" content=\"width=device-width, initial-scale=1.0, user-scalable=no\" /></head><body style=\"margin: 0; padding: 0; width: 100%; height: 100%; background-color: black\">";
-                            html += "<video src=\"" + movePath + "\" controls loop preload=\"auto\" style=\"width: 100%; max-height: 100%; position: absolute; margin: auto; top: 0; left: 0; right: 0; bottom: 0;\"/>";
+                            html += "<video src=\"" + WebUtility.HtmlEncode(movePath) + "\" controls loop preload=\"auto\" style=\"width: 100%; max-height: 100%; position: absolute; margin: auto; top: 0; left: 0; right: 0; bottom: 0;\"/>";
                             html += "</body></html>";
 
                             webView.Source = new HtmlWebViewSource() { Html = html };

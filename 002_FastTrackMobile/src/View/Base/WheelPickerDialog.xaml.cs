@@ -22,14 +22,14 @@ namespace FastTrack_Mobile.View.Base
 		public static async Task<string[]> ShowAsync(string title, string[][] wheelItems, int[] selectedIndexes = null)
 		{
 			var completionSource = new TaskCompletionSource<string[]>();
-			var weak = new WeakReference<WheelPickerDialog>(new WheelPickerDialog(title, wheelItems, selectedIndexes)
+			var dialog = new WheelPickerDialog(title, wheelItems, selectedIndexes)
 			{
 				AttachedObject = completionSource,
 				OnSelect = async (alert, attachment) => await alert?.Dismiss(),
 				OnCancel = async (alert, attachment) => await alert?.Dismiss(),
 				OnDismissed = (alert, attachment) => (attachment as TaskCompletionSource<string[]>)?.SetResult(alert.SelectedItems)
-			});
-			await DSAlertView.DefaultNavigationPage.PushModalView(weak.TryGetTarget(out WheelPickerDialog dialog) ? dialog : null, true, true);
+			};
+			await DSAlertView.DefaultNavigationPage.PushModalView(dialog, true, true);
 			// Set after the push so a tap outside cannot close the dialog without a result.
 			DSAlertView.DefaultNavigationPage.DismissModalOnTapOutside = false;
 			return await completionSource.Task;
