@@ -96,7 +96,6 @@ namespace FastTrack_Mobile
                 if (HasPermissions)
                 {
                     NetworkStatusService.Instance.StartMonitor();
-                    NetworkStatusService.Instance.StartMonitor();
                     if (FTApiService.Instance.IsAuthorized)
                     {
                         RefreshAccessTokenAsync().FireAndForgetAsync();
@@ -181,7 +180,7 @@ namespace FastTrack_Mobile
                 {
                     // A missing key makes the Properties indexer throw. The catch then turns that
                     // into null, as it does for unreadable JSON.
-                    var userJSON = (Current as App).Properties["CurrentUserJSON"] as string;
+                    var userJSON = Current.Properties["CurrentUserJSON"] as string;
                     if (userJSON != null)
                     {
                         return Newtonsoft.Json.JsonConvert.DeserializeObject<FTApiUserInfo>(userJSON);
@@ -199,12 +198,12 @@ namespace FastTrack_Mobile
                 if (value != null)
                 {
                     var userJSON = Newtonsoft.Json.JsonConvert.SerializeObject(value);
-                    (Current as App).Properties["CurrentUserJSON"] = userJSON;
+                    Current.Properties["CurrentUserJSON"] = userJSON;
                     GlobalRecordService.UserIdentifier = value.UserId.ToString();
                 }
                 else
                 {
-                    (Current as App).Properties["CurrentUserJSON"] = null;
+                    Current.Properties["CurrentUserJSON"] = null;
                 }
                 Current.SavePropertiesAsync().FireAndForgetAsync();
             }

@@ -8,7 +8,7 @@ namespace FastTrack_Mobile.Service
         /// <summary>
         /// Looked up from DependencyService on every access, with no caching here.
         /// </summary>
-        public static IDSMediaService Service => DependencyService.Get<DSFormsApplicationSupport.Media.IDSMediaService>();
+        public static IDSMediaService Service => DependencyService.Get<IDSMediaService>();
 
         public MediaService()
         {

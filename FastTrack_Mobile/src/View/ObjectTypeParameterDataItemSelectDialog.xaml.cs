@@ -31,7 +31,6 @@ namespace FastTrack_Mobile.View
             var tcs = new TaskCompletionSource<string[]>();
 
             var alert = new ObjectTypeParameterDataItemSelectDialog(parameter, allowManualEntry) { AttachedObject = tcs };
-            var wr = new WeakReference<ObjectTypeParameterDataItemSelectDialog>(alert);
 
             alert.OnSelect = async (dialog, attachment) =>
             {

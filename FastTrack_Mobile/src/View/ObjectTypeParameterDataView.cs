@@ -30,13 +30,13 @@ namespace FastTrack_Mobile.View
                 Options.Add(new DSOptionItem
                 {
                     Title = "Eintrag hinzufügen",
-                    Command = (BindingContext as ObjectTypeParameterDataViewModel)?.AddEntryCommand
+                    Command = vm.AddEntryCommand
                 });
 
                 Options.Add(new DSOptionItem
                 {
                     Title = "Gruppe hinzufügen",
-                    Command = (BindingContext as ObjectTypeParameterDataViewModel)?.AddCategoryCommand
+                    Command = vm.AddCategoryCommand
                 });
             }
             // The home button always returns to the main screen, whatever the navigation depth.

@@ -27,7 +27,6 @@ namespace FastTrack_Mobile.View
             {
                 AttachedObject = taskCompletion,
             };
-            var alertWeak = new WeakReference<SelectTaskDialog>(alert);
 
             // Selecting and cancelling only close the dialog; the result is delivered later by
             // OnDismissed, which reads SelectedTask.

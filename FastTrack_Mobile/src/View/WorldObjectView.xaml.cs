@@ -30,7 +30,7 @@ namespace FastTrack_Mobile.View
             // The IDs entry is added once, only for administrators, and is never removed.
             if ((App.Current as App).CurrentUser?.Type == FTApiUserInfo.TYPE_ADMIN)
             {
-                Options.Add(new DSOptionItem() { Title = "Welt IDs", Command = (BindingContext as WorldObjectViewModel)?.WorldIdsCommand });
+                Options.Add(new DSOptionItem() { Title = "Welt IDs", Command = VM.WorldIdsCommand });
             }
 
             // The type is checked again on selection, so a stale entry does nothing once the

@@ -118,7 +118,7 @@ namespace FastTrack_Mobile.ViewModel
 
             // The delete action runs only when the chosen action equals the delete label.
             // Cancelling or any other choice does nothing.
-            if (new List<string>( new string[]{delete}).Contains(action))
+            if (action == delete)
             {
                 await (App.Current as App).ShowLoading();
 

@@ -33,7 +33,7 @@ namespace FastTrack_Mobile.ViewModel
         /// Editing needs both the signed-in user's assignment permission and an object type that
         /// can be a parent.
         /// </summary>
-        public bool CanEditObjectAssignments { get { return ((App)(Application.Current as App)).CurrentUser?.ObjectAssignmentEnabled == true && WorldObject?.Type?.IsParentObject == true; } }
+        public bool CanEditObjectAssignments { get { return (Application.Current as App).CurrentUser?.ObjectAssignmentEnabled == true && WorldObject?.Type?.IsParentObject == true; } }
 
         public bool HasParents { get { return WorldObject?.Parents?.Length > 0; } }
 

@@ -202,7 +202,7 @@ namespace FastTrack_Mobile.View.Base
             // Override request height of containing ContenView
             int gridHeight = imageSize + ImageSpacing;
             // Example: 3 rows of 30 px images with 50 spacing request 3 * 80 = 240.
-            HeightRequest = (int)(Stack.Children.Count * gridHeight);
+            HeightRequest = Stack.Children.Count * gridHeight;
 
             // Force parent items to resize
             Element parent = Parent;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Linq;
 using System.Timers;
 using CalneZa.View;
 using Xamarin.Forms;
@@ -34,7 +33,6 @@ namespace FastTrack_Mobile.View.Base
 			{
                 AttachedObject = tcs
 			};
-			var weak = new WeakReference<ScanDialog>(alert);
 
 			alert.OnScan = async (alert, attachment) => await alert?.Dismiss();
             alert.OnCancel = async (alert, attachment) => await alert?.Dismiss();
@@ -86,8 +84,7 @@ namespace FastTrack_Mobile.View.Base
                         // An empty value after "worldId=" is ignored.
                         if (endIndex > startIndex)
                         {
-                            var worldID = dialogResult.Substring(startIndex, endIndex - startIndex);
-                            scanResult = worldID;
+                            scanResult = dialogResult.Substring(startIndex, endIndex - startIndex);
                         }
                     }
                 }
