@@ -151,10 +151,10 @@ namespace FastTrack_Mobile.Service
                         // A task with no Read authorization goes to TaskListNoRead, so every task
                         // lands in exactly one of Read or NoRead. Write is a separate check and
                         // does not depend on Read.
-                        var taskIn = userGroup.Authorizations.Where(x => x.Task?.TaskId == task.TaskId && x.Type == FTApiUserGroupAuthorization.AuthorizationType.Read).Any();
-                        var taskHas = userGroup.Authorizations.Where(x => x.Task?.TaskId == task.TaskId && x.Type == FTApiUserGroupAuthorization.AuthorizationType.Write).Any();
+                        var canRead = userGroup.Authorizations.Where(x => x.Task?.TaskId == task.TaskId && x.Type == FTApiUserGroupAuthorization.AuthorizationType.Read).Any();
+                        var canWrite = userGroup.Authorizations.Where(x => x.Task?.TaskId == task.TaskId && x.Type == FTApiUserGroupAuthorization.AuthorizationType.Write).Any();
 
-                        if (taskIn)
+                        if (canRead)
                         {
                             TaskListRead.Add(task);
                         }
@@ -164,7 +164,7 @@ namespace FastTrack_Mobile.Service
                         }
                         // Write permission alone is not enough; the task must also be editable in
                         // the app.
-                        if (taskHas && task.EditableInApp)
+                        if (canWrite && task.EditableInApp)
                         {
                             TaskListWrite.Add(task);
                         }
@@ -217,12 +217,11 @@ namespace FastTrack_Mobile.Service
             Directory.CreateDirectory(recordDirectory);
 
             //create record
-            var r = new TaskRecord(recordDirectory, task)
+            return new TaskRecord(recordDirectory, task)
             {
                 Latitude = LocationService.Instance.CurrentLatitude,
                 Longitude = LocationService.Instance.CurrentLongitude
             };
-            return r;
         }
 
         /// <summary>
@@ -240,7 +239,7 @@ namespace FastTrack_Mobile.Service
                 var subpaths = Directory.GetDirectories(WorkingDirectoryPath);
                 foreach (var dir in subpaths)
                 {
-                    var file = Path.Combine(dir, "record.json");
+                    var file = Path.Combine(dir, TaskRecord.RecordFileName);
                     if (File.Exists(file))
                         counter++;
                 }
@@ -261,7 +260,7 @@ namespace FastTrack_Mobile.Service
             var subpaths = Directory.GetDirectories(WorkingDirectoryPath);
             foreach (var dir in subpaths)
             {
-                var file = Path.Combine(dir, "record.json");
+                var file = Path.Combine(dir, TaskRecord.RecordFileName);
                 if (!File.Exists(file))
                     Directory.Delete(dir, true);
             }
@@ -312,7 +311,7 @@ namespace FastTrack_Mobile.Service
                     // record(s) pending".
                     FileLogger.Instance.Log(subpaths.Length - sentCounter + " record(s) pending");
 
-                    var file = Path.Combine(dir, "record.json");
+                    var file = Path.Combine(dir, TaskRecord.RecordFileName);
                     if (File.Exists(file) && FTApiService.Instance.IsAuthorized)
                     {
                         Device.BeginInvokeOnMainThread(() =>

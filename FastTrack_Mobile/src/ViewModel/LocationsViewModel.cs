@@ -32,12 +32,12 @@ namespace FastTrack_Mobile.ViewModel
             await (Xamarin.Forms.Application.Current as App).ShowLoading();
             var items = new List<TextItemViewModel>();
             // On a null result the list is simply empty; no error is shown.
-            var tasks = await FTApiService.Instance.LocationList();
-            if (tasks != null)
+            var locations = await FTApiService.Instance.LocationList();
+            if (locations != null)
             {
-                foreach (FTApiLocation task in tasks)
+                foreach (FTApiLocation location in locations)
                 {
-                    items.Add(new TextItemViewModel(task)
+                    items.Add(new TextItemViewModel(location)
                     {
                         TitleFunc = (val) =>
                         {
@@ -58,11 +58,11 @@ namespace FastTrack_Mobile.ViewModel
         {
             await base.OnItemSelectedAsync(item);
 
-            string[] Navigations = new string[] { "Location löschen" };
+            string[] options = new string[] { "Location löschen" };
             // A null destructive button leaves the delete entry as the only action besides cancel.
-            var result = await CalneZa.View.DSAlertView.ShowActionAlertAsync(((item.Value as FTApiLocation)?.Name), "Abbrechen", null, Navigations);
+            var result = await CalneZa.View.DSAlertView.ShowActionAlertAsync(((item.Value as FTApiLocation)?.Name), "Abbrechen", null, options);
             // Anything other than the delete entry, such as cancel, changes nothing.
-            if (Navigations.Contains(result))
+            if (options.Contains(result))
             {
                 await (Xamarin.Forms.Application.Current as App).ShowLoading();
                 var deleteResult = await FTApiService.Instance.LocationDelete((item.Value as FTApiLocation).LocationId);

@@ -103,9 +103,9 @@ namespace FastTrack_Mobile.ViewModel
 
                 // Only groups whose type id matches the source group's are offered as targets. The
                 // source group itself is in this list, because it has the same type.
-                string[] storageAlerts = Items.Where(x => (x.Value as FTApiObjectGroupShort).Type?.TypeId == groupFrom.Type?.TypeId).Select(x => (x.Value as FTApiObjectGroupShort).Name).ToArray();
+                string[] targetGroupNames = Items.Where(x => (x.Value as FTApiObjectGroupShort).Type?.TypeId == groupFrom.Type?.TypeId).Select(x => (x.Value as FTApiObjectGroupShort).Name).ToArray();
 
-                string groupName = await DSAlertView.ShowActionAlertAsync("Objekte in folgende Gruppe verschieben", "Abbrechen", null, storageAlerts);
+                string groupName = await DSAlertView.ShowActionAlertAsync("Objekte in folgende Gruppe verschieben", "Abbrechen", null, targetGroupNames);
                 // The target is looked up by name in the loaded items, so if two groups share a
                 // name, the first match in sorted order wins. Cancel gives a name that matches no
                 // group, which leaves groupTo null and ends the move.

@@ -67,9 +67,9 @@ namespace FastTrack_Mobile.ViewModel
 
             // Plain values are listed before sub-categories; the item value's type later decides
             // which options and removal apply.
-            foreach (string val in DisplayCategory.Values)
+            foreach (string value in DisplayCategory.Values)
             {
-                items.Add(new TextItemViewModel(val) { TitleFunc = (val) => val as string, HasOptions = (App.Current as App).CurrentUser?.Type == FTApiUserInfo.TYPE_ADMIN });
+                items.Add(new TextItemViewModel(value) { TitleFunc = (val) => val as string, HasOptions = (App.Current as App).CurrentUser?.Type == FTApiUserInfo.TYPE_ADMIN });
             }
             foreach (FTApiDataCategory subCat in DisplayCategory.SubCategories)
             {

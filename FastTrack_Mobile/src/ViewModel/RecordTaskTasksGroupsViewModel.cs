@@ -43,9 +43,9 @@ namespace FastTrack_Mobile.ViewModel
             // name. Because OrderBy is stable, groups with equal names keep their order by first
             // task name. Tasks without a group never appear here.
             var listOfGroups =
-                from test in GlobalRecordService.Instance.TaskListWrite
-                    where test.Group != null
-                    group test by test.Group.GroupId
+                from task in GlobalRecordService.Instance.TaskListWrite
+                    where task.Group != null
+                    group task by task.Group.GroupId
                     into newGroup
                     orderby newGroup.Select((x) => x.Name).First()
                     orderby newGroup.Select((x) => x.Group.Name).First()
@@ -60,8 +60,6 @@ namespace FastTrack_Mobile.ViewModel
                 {
                     continue;
                 }
-
-                var first = group.First();
 
                 // A section is only built from a non-empty grouping, so First() in the title
                 // always has an item.

@@ -49,9 +49,9 @@ namespace FastTrack_Mobile.ViewModel
             // ordering keeps ties in first-task-name order. A task with both a type and a group is
             // listed under each.
             var listOfTypes =
-                from test in GlobalRecordService.Instance.TaskListWrite
-                    where test.Type != null
-                    group test by test.Type.TypeId
+                from task in GlobalRecordService.Instance.TaskListWrite
+                    where task.Type != null
+                    group task by task.Type.TypeId
                     into newGroup
                     orderby newGroup.Select((x) => x.Name).First()
                     orderby newGroup.Select((x) => x.Type.Name).First()
@@ -67,8 +67,6 @@ namespace FastTrack_Mobile.ViewModel
                 {
                     continue;
                 }
-
-                var first = type.First();
 
                 // The grouping is never empty, so First() in the title always finds a task.
                 var groupItemViewModel = new GroupItemViewModel<TextItemViewModel>
@@ -92,9 +90,9 @@ namespace FastTrack_Mobile.ViewModel
             // The same ordering rule applies as for types: sort by group name, with ties kept by
             // first task name.
             var listOfGroups =
-                from test in GlobalRecordService.Instance.TaskListWrite
-                    where test.Group != null
-                    group test by test.Group.GroupId
+                from task in GlobalRecordService.Instance.TaskListWrite
+                    where task.Group != null
+                    group task by task.Group.GroupId
                     into newGroup
                     orderby newGroup.Select((x) => x.Name).First()
                     orderby newGroup.Select((x) => x.Group.Name).First()
@@ -108,8 +106,6 @@ namespace FastTrack_Mobile.ViewModel
                 {
                     continue;
                 }
-
-                var first = group.First();
 
                 var groupItemViewModel = new GroupItemViewModel<TextItemViewModel>
                 {

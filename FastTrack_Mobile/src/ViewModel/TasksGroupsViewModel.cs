@@ -35,7 +35,7 @@ namespace FastTrack_Mobile.ViewModel
                 // Tasks without a group are left out. The second orderby is the primary sort, so
                 // groups are ordered by group name first and then by the name of each group's
                 // first task.
-                var grp = from x in tasks
+                var listOfGroups = from x in tasks
                           where x.Group != null
                           group x by x.Group.GroupId into newGroup
                           orderby newGroup
@@ -48,24 +48,23 @@ namespace FastTrack_Mobile.ViewModel
 
                 var itemGroups = new List<GroupItemViewModel<TextItemViewModel>>();
 
-                foreach (var g in grp)
+                foreach (var group in listOfGroups)
                 {
-                    var taskGroup = g.First();
-                    var ivGrp = new GroupItemViewModel<TextItemViewModel>()
+                    var groupItemViewModel = new GroupItemViewModel<TextItemViewModel>()
                     {
                         TitleFunc = (objects) => ((objects as IEnumerable<TextItemViewModel>).First().Value as FTApiTaskShort).Group.Name
                     };
 
-                    foreach (var f in g)
+                    foreach (var task in group)
                     {
-                        ivGrp.Add(new TextItemViewModel(f)
+                        groupItemViewModel.Add(new TextItemViewModel(task)
                         {
                             TitleFunc = (val) => (val as FTApiTaskShort)?.Name,
                             HasOptions = (Application.Current as App).CurrentUser?.Type == FTApiUserInfo.TYPE_ADMIN
                         });
                     }
 
-                    itemGroups.Add(ivGrp);
+                    itemGroups.Add(groupItemViewModel);
                 }
 
                 items.AddRange(itemGroups);

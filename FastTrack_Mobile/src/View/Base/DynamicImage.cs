@@ -18,23 +18,23 @@ namespace FastTrack_Mobile.View.Base
         private void RefreshHeightRequest(Size size)
         {
             int currentHeight = (int)HeightRequest;
-            int languageDependentHeight = (int)(size.Height / 2);
-            int languageDependentWidth = (int)(size.Width / 2);
-            double ratioHeightWidth = (double)languageDependentHeight / (double)languageDependentWidth;
+            int newHeight = (int)(size.Height / 2);
+            int halfWidth = (int)(size.Width / 2);
+            double ratioHeightWidth = (double)newHeight / halfWidth;
 
             // Scale down only when half the source width exceeds the laid-out width. For example,
             // an 800x400 source halves to 400x200, and in a 200-wide view it becomes 200 * 0.5 =
             // 100 high.
-            if (languageDependentWidth > Width)
+            if (halfWidth > Width)
             {
-                languageDependentHeight = (int)(Width * ratioHeightWidth);
+                newHeight = (int)(Width * ratioHeightWidth);
             }
 
             // Reload only when the integer height actually changes, so repeated size reports with
             // the same result do not cause repeated reloads.
-            if (currentHeight != languageDependentHeight)
+            if (currentHeight != newHeight)
             {
-                HeightRequest = languageDependentHeight;
+                HeightRequest = newHeight;
                 for (Element parent = Parent; parent != null; parent = parent.Parent)
                 {
                     if (parent is DynamicViewCell dynamicViewCell)

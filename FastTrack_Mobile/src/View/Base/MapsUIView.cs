@@ -37,14 +37,14 @@ namespace FastTrack_Mobile.View.Base
 
             var httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Add("User-Agent", "FastTrack_Mobile Client"); // Required for OSM
-            var converter = new BruTile.Attribution("© OpenStreetMap contributors", "https://www.openstreetmap.org/copyright");
+            var attribution = new BruTile.Attribution("© OpenStreetMap contributors", "https://www.openstreetmap.org/copyright");
             // The subdomains a, b and c are substituted for {s} in the tile URL.
             var source = new MyHttpClientTileSource(httpClient,
                 new BruTile.Predefined.GlobalSphericalMercator(),
                 "https://{s}.tile.openstreetmap.org/{z}/{x}/{y}.png",
                 new[] { "a", "b", "c" },
                 name: "OpenStreetMap",
-                attribution: converter);
+                attribution: attribution);
             var tileLayer = new TileLayer(source) { Name = "OpenStreetMap" };
             NativeMap.Layers.Add(tileLayer);
         }

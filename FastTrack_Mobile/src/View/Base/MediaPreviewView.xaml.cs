@@ -95,9 +95,9 @@ namespace FastTrack_Mobile.View.Base
             string movePath = null;
             bool success = true;
 
-            var importView = await DSProgressView.ShowProgress("Bitte Warten", "Datei wird geladen", null);
-            importView.CancelButtonTitle = "Abbrechen";
-            importView.CancelAction = () => client.CancelAsync();
+            var progressView = await DSProgressView.ShowProgress("Bitte Warten", "Datei wird geladen", null);
+            progressView.CancelButtonTitle = "Abbrechen";
+            progressView.CancelAction = () => client.CancelAsync();
 
             if (File.Exists(downloadPath))
             {
@@ -109,12 +109,12 @@ namespace FastTrack_Mobile.View.Base
                 client.Proxy = null;
                 client.DownloadProgressChanged += (sender, e) =>
                 {
-                    double progressValue = ( (double)e.ProgressPercentage / 100.0 );
+                    double progressValue = e.ProgressPercentage / 100.0;
                     if (e.ProgressPercentage < 5)
                     {
-                        progressValue = (double)e.BytesReceived / 1e8;
+                        progressValue = e.BytesReceived / 1e8;
                     }
-                    importView?.ProgressHandler.Report(progressValue);
+                    progressView?.ProgressHandler.Report(progressValue);
                 };
                 client.DownloadFileCompleted += (sender, e) =>
                 {
@@ -159,7 +159,7 @@ namespace FastTrack_Mobile.View.Base
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    importView?.Dismiss(true);
+                    progressView?.Dismiss(true);
                     if (success && File.Exists(downloadPath))
                     {
                         if (File.Exists(movePath))
@@ -215,15 +215,15 @@ namespace FastTrack_Mobile.View.Base
         {
             if (this.Stack.Children.Count == 2)
             {
-                double descriptionWidth = this.DescriptionLabel.HeightRequest;
+                double descriptionHeight = this.DescriptionLabel.HeightRequest;
 
                 if (string.IsNullOrEmpty(DescriptionLabel.Text))
                 {
-                    descriptionWidth = 0;
+                    descriptionHeight = 0;
                     DescriptionLabel.IsVisible = false;
                 }
 
-                this.Stack.Children[0].HeightRequest = this.Height - descriptionWidth - 20;
+                this.Stack.Children[0].HeightRequest = this.Height - descriptionHeight - 20;
             }
         }
     }

@@ -55,8 +55,7 @@ namespace FastTrack_Mobile.ViewModel.WorldObjectSpecialViewModels
             // A null result from the dialog ends the step with nothing stored.
             if (nfcVl is null) return;
 
-            string WIdDesc = TireService.PARAMETER_NFC_VL;
-            await UpdateNfc(WIdDesc, nfcVl);
+            await UpdateNfc(TireService.PARAMETER_NFC_VL, nfcVl);
             // Raised even when UpdateNfc refused the tag or returned early, so the label simply
             // re-reads the current data.
             OnPropertyChanged(nameof(NfcVl));
@@ -67,8 +66,7 @@ namespace FastTrack_Mobile.ViewModel.WorldObjectSpecialViewModels
             string nfcHl = await NFCDialog.ShowAsync();
             if (nfcHl is null) return;
 
-            string WIdDesc = TireService.PARAMETER_NFC_HL;
-            await UpdateNfc(WIdDesc, nfcHl);
+            await UpdateNfc(TireService.PARAMETER_NFC_HL, nfcHl);
             OnPropertyChanged(nameof(NfcHl));
         }
 
@@ -77,8 +75,7 @@ namespace FastTrack_Mobile.ViewModel.WorldObjectSpecialViewModels
             string nfcVr = await NFCDialog.ShowAsync();
             if (nfcVr is null) return;
 
-            string WIdDesc = TireService.PARAMETER_NFC_VR;
-            await UpdateNfc(WIdDesc, nfcVr);
+            await UpdateNfc(TireService.PARAMETER_NFC_VR, nfcVr);
             OnPropertyChanged(nameof(NfcVr));
         }
 
@@ -87,8 +84,7 @@ namespace FastTrack_Mobile.ViewModel.WorldObjectSpecialViewModels
             string nfcHr = await NFCDialog.ShowAsync();
             if (nfcHr is null) return;
 
-            string WIdDesc = TireService.PARAMETER_NFC_HR;
-            await UpdateNfc(WIdDesc, nfcHr);
+            await UpdateNfc(TireService.PARAMETER_NFC_HR, nfcHr);
             OnPropertyChanged(nameof(NfcHr));
         }
         #endregion
@@ -97,7 +93,7 @@ namespace FastTrack_Mobile.ViewModel.WorldObjectSpecialViewModels
         /// Replaces the WorldId for one position. Both coordinates must be known, since every add
         /// and remove is sent with them.
         /// </summary>
-        private async Task UpdateNfc(string wIdDesc, string newWId)
+        private async Task UpdateNfc(string worldIdDescription, string newWorldId)
         {
             if (LocationService.Instance.CurrentLatitude is null || LocationService.Instance.CurrentLongitude is null)
             {
@@ -110,7 +106,7 @@ namespace FastTrack_Mobile.ViewModel.WorldObjectSpecialViewModels
             await (Xamarin.Forms.Application.Current as App).ShowLoading();
 
             // Check if Object with new WorldId exists
-            var existingObject = await FTApiService.Instance.ObjectInfoByWorldId(newWId);
+            var existingObject = await FTApiService.Instance.ObjectInfoByWorldId(newWorldId);
             // Any object already holding this tag blocks the link, including this same tire at
             // another position or at this one.
             if (existingObject != null)
@@ -120,15 +116,15 @@ namespace FastTrack_Mobile.ViewModel.WorldObjectSpecialViewModels
             // Check if WorldId for Description exists
             else
             {
-                var existingWId = Tire?.WorldIds?.FirstOrDefault(x => x.Description?.Equals(wIdDesc) ?? false);
-                if (existingWId != null)
+                var existingWorldId = Tire?.WorldIds?.FirstOrDefault(x => x.Description?.Equals(worldIdDescription) ?? false);
+                if (existingWorldId != null)
                 {
                     // The old tag for the position is removed first, so at most one WorldId per
                     // description stays on the tire.
-                    await FTApiService.Instance.ObjectRemoveWorldId(Tire.InternalId, existingWId.WorldId, LocationService.Instance.CurrentLatitude.Value, LocationService.Instance.CurrentLongitude.Value);
+                    await FTApiService.Instance.ObjectRemoveWorldId(Tire.InternalId, existingWorldId.WorldId, LocationService.Instance.CurrentLatitude.Value, LocationService.Instance.CurrentLongitude.Value);
                 }
 
-                await FTApiService.Instance.ObjectAddWorldId(Tire.InternalId, newWId, wIdDesc, LocationService.Instance.CurrentLatitude.Value, LocationService.Instance.CurrentLongitude.Value);
+                await FTApiService.Instance.ObjectAddWorldId(Tire.InternalId, newWorldId, worldIdDescription, LocationService.Instance.CurrentLatitude.Value, LocationService.Instance.CurrentLongitude.Value);
                 // Reloads the tire so the position getters show the stored state.
                 await FTApiService.Instance.ObjectRefresh(Tire);
             }

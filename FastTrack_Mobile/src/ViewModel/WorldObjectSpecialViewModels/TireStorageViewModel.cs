@@ -23,9 +23,9 @@ namespace FastTrack_Mobile.ViewModel.WorldObjectSpecialViewModels
         public DSObservableRangeCollection<TireStorageTireTableEntry> Tires { get; set; } = new DSObservableRangeCollection<TireStorageTireTableEntry>();
         #endregion
 
-        public TireStorageViewModel(FTApiWorldObject ts)
+        public TireStorageViewModel(FTApiWorldObject tireStorage)
         {
-            TireStorage = ts;
+            TireStorage = tireStorage;
 
             // Loading starts in the constructor without being awaited, so Tires fills after the
             // view model is already in use.
