@@ -16,12 +16,12 @@ namespace FastTrack_Mobile.View.WorldObjectSpecialViews
             InitializeComponent();
         }
 
-        public TireStorageView(FTApiWorldObject ts)
+        public TireStorageView(FTApiWorldObject tireStorage)
         {
             InitializeComponent();
 
-            // Each view gets its own view model built from ts.
-            BindingContext = new TireStorageViewModel(ts);
+            // Each view gets its own view model built from the storage.
+            BindingContext = new TireStorageViewModel(tireStorage);
         }
     }
 }
